@@ -1,0 +1,22 @@
+#region Variable Descriptions
+// Public
+// static readonly int ID				:: ID of the command
+#endregion
+using CalriNo.CommonLib.Extension;
+using CalriNo.CommonLib.Utility;
+
+namespace CalriNo.CommonLib.Protocol {
+	public class AtResumeReader {
+		public static readonly int ID = 1117;
+
+		public AtResumeReader() {
+		}
+
+		/// <summary>
+		/// The packet contents are ignored; only the type of command matters.
+		/// </summary>
+		public AtResumeReader(byte [] pbyteData) {
+			// None of the bits in the ID container are used or cared about.
+		}
+	}
+}

@@ -1,0 +1,180 @@
+using System;
+using System.Xml;
+using CalriNo.CommonLib.Extension;
+using CalriNo.CommonLib.Protocol;
+using CalriNo.CommonLib.Utility;
+
+namespace CalriNo.CommonLib.Protocol {
+/// <summary>
+/// Converts user calibration between XML and a fixed 1040-byte packet: 2+2+4+4+4 numeric bytes
+/// followed by six 256-byte user variable slots.
+/// </summary>
+public class UserConfigData : UserConfigReader, IBaseXmlWriter, IByteData {
+
+#region Constructors
+
+	public UserConfigData() {
+	}
+
+	/// <summary>
+	/// Each user variable keeps only the ValueLength bytes of its 256-byte slot; the index still
+	/// advances a full 256 so the next slot lines up.
+	/// </summary>
+	public UserConfigData(byte[] pbPacketStream) {
+		int iIndex = 0;
+
+		// XOffset and YOffset are 16-bit signed, so the packet limits them to -32768 to 32767.
+		XOffset = BitConverter.ToInt16(pbPacketStream,iIndex); iIndex += 2; // +-32k DAC
+		YOffset = BitConverter.ToInt16(pbPacketStream,iIndex); iIndex += 2; // +-32k DAC
+		XGain = BitConverter.ToSingle(pbPacketStream,iIndex); iIndex += 4;
+		YGain = BitConverter.ToSingle(pbPacketStream,iIndex); iIndex += 4;
+		Rotation = BitConverter.ToSingle(pbPacketStream,iIndex); iIndex += 4;
+
+		int iLen;
+
+		iLen = pbPacketStream.ValueLength(iIndex,256);
+		m_byteUserVar1 = new byte[iLen];
+		Array.Copy(pbPacketStream,iIndex,m_byteUserVar1,0,iLen);
+		iIndex += 256;
+
+		iLen = pbPacketStream.ValueLength(iIndex,256);
+		m_byteUserVar2 = new byte[iLen];
+		Array.Copy(pbPacketStream,iIndex,m_byteUserVar2,0,iLen);
+		iIndex += 256;
+
+		iLen = pbPacketStream.ValueLength(iIndex,256);
+		m_byteUserVar3 = new byte[iLen];
+		Array.Copy(pbPacketStream,iIndex,m_byteUserVar3,0,iLen);
+		iIndex += 256;
+
+		iLen = pbPacketStream.ValueLength(iIndex,256);
+		m_byteUserVar4 = new byte[iLen];
+		Array.Copy(pbPacketStream,iIndex,m_byteUserVar4,0,iLen);
+		iIndex += 256;
+
+		iLen = pbPacketStream.ValueLength(iIndex,256);
+		m_byteUserVar5 = new byte[iLen];
+		Array.Copy(pbPacketStream,iIndex,m_byteUserVar5,0,iLen);
+		iIndex += 256;
+
+		iLen = pbPacketStream.ValueLength(iIndex,256);
+		m_byteUserVar6 = new byte[iLen];
+		Array.Copy(pbPacketStream,iIndex,m_byteUserVar6,0,iLen);
+		iIndex += 256;
+	}
+
+#endregion
+
+#region Methods, Public
+
+	/// <summary>
+	/// A user variable longer than 256 bytes makes Array.Copy throw, since the packet slot is fixed
+	/// at 256; shorter ones are padded with zero bytes.
+	/// </summary>
+	public virtual byte[] ToBytes() {
+		byte[] bTemp1 = BitConverter.GetBytes(XOffset);
+		byte[] bTemp2 = BitConverter.GetBytes(YOffset);
+		byte[] bTemp3 = BitConverter.GetBytes(XGain);
+		byte[] bTemp4 = BitConverter.GetBytes(YGain);
+		byte[] bTemp5 = BitConverter.GetBytes(Rotation);
+		// The size works out to 2+2+4+4+4+6*256 = 1040 bytes.
+		byte[] bResult = new byte[bTemp1.Length + bTemp2.Length + bTemp3.Length + bTemp4.Length + bTemp5.Length + 256 + 256 + 256 + 256 + 256 + 256];
+
+		int iIndex = 0;
+		Array.Copy(bTemp1,0,bResult,iIndex,bTemp1.Length);
+		iIndex += bTemp1.Length;
+
+		Array.Copy(bTemp2,0,bResult,iIndex,bTemp2.Length);
+		iIndex += bTemp2.Length;
+
+		Array.Copy(bTemp3,0,bResult,iIndex,bTemp3.Length);
+		iIndex += bTemp3.Length;
+
+		Array.Copy(bTemp4,0,bResult,iIndex,bTemp4.Length);
+		iIndex += bTemp4.Length;
+
+		Array.Copy(bTemp5,0,bResult,iIndex,bTemp5.Length);
+		iIndex += bTemp5.Length;
+
+		Array.Copy(m_byteUserVar1,0,bResult,iIndex,m_byteUserVar1.Length);
+		iIndex += 256;
+
+		Array.Copy(m_byteUserVar2,0,bResult,iIndex,m_byteUserVar2.Length);
+		iIndex += 256;
+
+		Array.Copy(m_byteUserVar3,0,bResult,iIndex,m_byteUserVar3.Length);
+		iIndex += 256;
+
+		Array.Copy(m_byteUserVar4,0,bResult,iIndex,m_byteUserVar4.Length);
+		iIndex += 256;
+
+		Array.Copy(m_byteUserVar5,0,bResult,iIndex,m_byteUserVar5.Length);
+		iIndex += 256;
+
+		Array.Copy(m_byteUserVar6,0,bResult,iIndex,m_byteUserVar6.Length);
+		iIndex += 256;
+
+		return(bResult);
+	}
+
+	public virtual void ToXML(XmlTextWriter poWrite,uint puiTabIndent) {
+		string strTabs = XmlHelper.Indent(puiTabIndent);
+
+		poWrite.WriteWhitespace("\r\n" + strTabs + "\t");
+		poWrite.WriteElementString("XOff",XOffset.ToString());
+		poWrite.WriteWhitespace("\r\n" + strTabs + "\t");
+		poWrite.WriteElementString("YOff",YOffset.ToString());
+		poWrite.WriteWhitespace("\r\n" + strTabs + "\t");
+		// ZOff is written to XML but is not part of the byte packet, so it is lost across a
+		// ToBytes and byte-constructor round trip.
+		poWrite.WriteElementString("ZOff",ZOffset.ToString());
+		poWrite.WriteWhitespace("\r\n" + strTabs + "\t");
+		// Floats use the current culture's ToString, so the decimal separator in the XML depends
+		// on the machine's locale.
+		poWrite.WriteElementString("XGain",XGain.ToString());
+		poWrite.WriteWhitespace("\r\n" + strTabs + "\t");
+		poWrite.WriteElementString("YGain",YGain.ToString());
+		poWrite.WriteWhitespace("\r\n" + strTabs + "\t");
+		poWrite.WriteElementString("Rotation",Rotation.ToString());
+		poWrite.WriteWhitespace("\r\n" + strTabs + "\t");
+		poWrite.WriteElementString("UserVar1",UserVar1.ToString());
+		poWrite.WriteWhitespace("\r\n" + strTabs + "\t");
+		poWrite.WriteElementString("UserVar2",UserVar2.ToString());
+		poWrite.WriteWhitespace("\r\n" + strTabs + "\t");
+		poWrite.WriteElementString("UserVar3",UserVar3.ToString());
+		poWrite.WriteWhitespace("\r\n" + strTabs + "\t");
+		poWrite.WriteElementString("UserVar4",UserVar4.ToString());
+		poWrite.WriteWhitespace("\r\n" + strTabs + "\t");
+		poWrite.WriteElementString("UserVar5",UserVar5.ToString());
+		poWrite.WriteWhitespace("\r\n" + strTabs + "\t");
+		poWrite.WriteElementString("UserVar6",UserVar6.ToString());
+		poWrite.WriteWhitespace("\r\n" + strTabs);
+	}
+
+	public virtual string ToXML(uint puiTabIndent) {
+		return(XmlHelper.ToXML(this,puiTabIndent,false));
+	}
+
+	public virtual string ToXML() {
+		return(XmlHelper.ToXML(this,0,false));
+	}
+
+	public virtual string ToXMLFooter() {
+		return(XmlHelper.ToXMLFooter(this));
+	}
+
+	public virtual void ToXMLFooter(XmlTextWriter poWrite) {
+		XmlHelper.ToXMLFooter(poWrite);
+	}
+
+	public virtual string ToXMLHeader() {
+		return(XmlHelper.ToXMLHeader(this));
+	}
+
+	public virtual void ToXMLHeader(XmlTextWriter poWrite) {
+		XmlHelper.ToXMLHeader(poWrite,Type,Version);
+	}
+
+#endregion
+}
+}
