@@ -3,10 +3,8 @@ using System.Threading;
 using System.Runtime.InteropServices;
 
 using CalriNo.CommonLib.Protocol;
-using CalriNo.CommonLib.Association;
 using CalriNo.CommonLib.General;
 
-using CalriNo.Broadcast.Protocol;
 
 
 

@@ -394,7 +394,7 @@ namespace CalriNo.LECSession{
 				// Uses parameters 0, 1, 2 and 5 of the first MarkAbs, so that command must carry
 				// at least six parameters.
 				AtCommand	oDisableRingSpeedCmd = new AtCommand(LECOpcodes.SetFBellRingSpeed, (short)m_oFirstJumpAbs.Parameters[0], (short)m_oFirstJumpAbs.Parameters[1],
-				                              (short)m_oFirstJumpAbs.Parameters[2], (short)m_oFirstJumpAbs.Parameters[5], 0);
+				                              (short)m_oFirstJumpAbs.Parameters[2], (short)m_oFirstJumpAbs.Parameters[5], (short)0);
 				int iDisableRingSpeedCmd = lstEndJobCmds.Add(oDisableRingSpeedCmd);
 			}
 

@@ -7,12 +7,8 @@ namespace CalriNo.CommonLib.Extension
 /// <summary>
 /// Summary description for ArrayEx.
 /// </summary>
-public class ArrayEx
+public static class ArrayEx
 {
-	public ArrayEx()
-	{
-	}
-
 	/// <summary>
 	/// Arrays of different length never match; equal lengths are compared in full.
 	/// </summary>
@@ -79,7 +75,7 @@ public class ArrayEx
 		return true;
 	}
 
-	public static bool CompareTo( byte[] pbCmp1, byte[] pbCmp2, int piMaxLength )
+	public static bool CompareTo( this byte[] pbCmp1, byte[] pbCmp2, int piMaxLength )
 	{
 		return ArrayEx.CompareTo( pbCmp1, 0, pbCmp2, 0, piMaxLength);
 	}
@@ -143,7 +139,15 @@ public class ArrayEx
 		return pbyteDes;
 	}
 
-	public static int ValueLength( byte[] pbCmp, int piCmpStart, int piLength )
+	/// <summary>
+	/// The piLength bytes from piCmpStart as ASCII text, as AtUpdate writes its names.
+	/// </summary>
+	public static string ValueString( this byte[] pbCmp, int piCmpStart, int piLength )
+	{
+		return Encoding.ASCII.GetString( pbCmp, piCmpStart, piLength );
+	}
+
+	public static int ValueLength( this byte[] pbCmp, int piCmpStart, int piLength )
 	{
 		return ArrayEx.ValueLength( pbCmp, piCmpStart, piLength, System.Text.Encoding.Unicode);
 	}
@@ -153,7 +157,7 @@ public class ArrayEx
 	/// ASCII, two for Unicode, or the encoding's maximum byte count otherwise. With no terminator
 	/// the result is piLength.
 	/// </summary>
-	public static int ValueLength( byte[] pbCmp, int piCmpStart, int piLength, System.Text.Encoding poType )
+	public static int ValueLength( this byte[] pbCmp, int piCmpStart, int piLength, System.Text.Encoding poType )
 	{
 		int pi, pj, pk;
 		bool pbOrc;

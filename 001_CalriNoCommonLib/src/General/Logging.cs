@@ -24,6 +24,20 @@ namespace CalriNo.CommonLib.General
             }
         }
 
+        /// <summary>
+        /// Message levels passed to Log; higher numbers are more verbose.
+        /// </summary>
+        public class Levels
+        {
+            public const int InfoLevel = 2;
+            public const int BroadcastLevel = 4;
+        }
+
+        public class ErrorLevels
+        {
+            public const int Error = 0;
+        }
+
         #region Variables
         private int m_iLoggingLevel;
         private bool m_bLogConsole;
@@ -224,6 +238,12 @@ namespace CalriNo.CommonLib.General
 			object[] args = new object[] { piParameter1, piParameter2, piParameter3, piParameter4 };
 			string strMessage = String.Format(pstrMessage, args);
 			Log(piLevel, strMessage);
+        }
+
+        public void Log(int piLevel, string pstrMessage, uint piParameter1, uint piParameter2, uint piParameter3, uint piParameter4)
+        {
+			object[] args = new object[] { piParameter1, piParameter2, piParameter3, piParameter4 };
+			Log(piLevel, String.Format(pstrMessage, args));
         }
 
         /// <summary>

@@ -689,6 +689,7 @@ namespace CalriNo.CommonLib.Protocol
                 case LECOpcodes.SetLaserPowerChangeDelay:
                 case LECOpcodes.SetMotfCalFactor:
                 case LECOpcodes.WaitForMotfCount:
+                case LECOpcodes.WaitFor:
                     {
                         return 8;
                     }
@@ -753,6 +754,7 @@ namespace CalriNo.CommonLib.Protocol
                     }
                 case LECOpcodes.MotfResetJump:
                 case LECOpcodes.SetRasterLine:
+                case LECOpcodes.SetFBellRingSpeed:
                     {
                         return 12;
                     }

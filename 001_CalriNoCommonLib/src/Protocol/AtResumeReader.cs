@@ -3,7 +3,6 @@
 // static readonly int ID				:: ID of the command
 #endregion
 using CalriNo.CommonLib.Extension;
-using CalriNo.CommonLib.Utility;
 
 namespace CalriNo.CommonLib.Protocol {
 	public class AtResumeReader {

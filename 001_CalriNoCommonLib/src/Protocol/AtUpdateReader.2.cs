@@ -4,21 +4,8 @@ using CalriNo.CommonLib.Extension;
 
 namespace CalriNo.CommonLib.Protocol
 {
-	/// <summary>
-	/// Summary description for AtUpdateReader.
-	/// </summary>
-	public class AtUpdateReader
+	public partial class AtUpdateReader
 	{
-		/// <summary>
-		/// Request identifier written as the first four bytes by AtUpdate.ToBytes.
-		/// </summary>
-		public const int	ID = 16;
-
-		#region Member Variables
-		protected ArrayList				m_lstFilenames = new ArrayList();
-		protected string				m_strAdditionalInfo;
-		#endregion
-        
 		#region Properties
 		public ArrayList Filenames
 		{
@@ -30,21 +17,7 @@ namespace CalriNo.CommonLib.Protocol
 			}
 		}
 
-		public string AdditionalInfo
-		{
-			get
-			{	return m_strAdditionalInfo;
-			}
-
-			set
-			{	m_strAdditionalInfo = value;
-			}
-		}
 		#endregion Properties
-	
-		public AtUpdateReader()
-		{
-		}
 
 		/// <summary>
 		/// Parses the info length, the info text, then length-prefixed filenames until the packet

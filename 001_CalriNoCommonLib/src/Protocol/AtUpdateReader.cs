@@ -9,14 +9,13 @@ using System;
 using System.Collections;
 using System.Text;
 using CalriNo.CommonLib.Extension;
-using CalriNo.CommonLib.Utility;
 
 namespace CalriNo.CommonLib.Protocol {
 	/// <summary>
 	/// Parses a download request packet: a 4-byte ID, a length-prefixed ASCII info string, then
 	/// length-prefixed file names to the end of the packet.
 	/// </summary>
-	public class AtUpdateReader {
+	public partial class AtUpdateReader {
 
 #region Variables
 

@@ -36,7 +36,6 @@ using System.Text;
 using 	System.Xml;
 using System.Globalization;
 using CalriNo.CommonLib.Extension;
-using CalriNo.CommonLib.Utility;
 using CalriNo.CommonLib.Protocol;
 
 namespace CalriNo.CommonLib.Protocol {

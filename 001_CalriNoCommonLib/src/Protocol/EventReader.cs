@@ -9,7 +9,6 @@
 using System;
 using System.IO;
 using CalriNo.CommonLib.Extension;
-using CalriNo.CommonLib.Utility;
 using CalriNo.CommonLib.Protocol;
 
 namespace CalriNo.CommonLib.Protocol {

@@ -36,10 +36,13 @@ namespace CalriNo.CommonLib.Protocol
 		BeginJob = 0x041,						/// no operands, used to reset the pipeline
 		EndJob = 0x042,							/// no operands, used to mark the end of the data
 		JobMarker = 0x1043,					/// key system parameter, only used in preprocessor test path 
+		EnableJob = BeginJob,				/// opens the job stream
+		JobEnded = EndJob,					/// closes the job stream
 
    
      
 		SetMarkSpeed = 0x4100,    /// speed
+		LaserPulseTimingA = SetMarkSpeed, /// step period, as the wobble period needs it
 		SetJumpSpeed = 0x4101,    /// speed
 		/// <summary>
 		/// The SetPM codes carry the percentages from PerformanceMatrixData: speed 0x3123, power
@@ -53,6 +56,7 @@ namespace CalriNo.CommonLib.Protocol
     
 		SetLaserOnDelay = 0x2104,
 		SetWobble = 0x1105,
+		LaserWobbleA = SetWobble,	/// frequency period, 256 sine samples
 		WobbleEnable = 0x1106,
 		SetRaster = 0x6106,				    /// raster on|off, stroke count
 		SetRasterLine = 0x8107,		  /// stroke id, start, stop
@@ -69,11 +73,15 @@ namespace CalriNo.CommonLib.Protocol
 		SetMotfMode = 0x1109,		 /// MOTF mode
 		SetMotfDirection = 0x110b, /// forward|reverse
 		EnableMotf = 0x110c,
+		SetMotfEnable = EnableMotf,
     
 		SetLaserPowerChangeDelay = 0x3109, /// delay
 
     SetMotfCalFactor = 0x310a,
 		WaitForMotfCount = 0x310d, /// count
+		WaitForCount = WaitForMotfCount,
+		WaitFor = 0x310b,		 /// flag; brackets the external start
+		SetFBellRingSpeed = 0x710f, /// x, y, z, speed, reserved
 		MotfResetJump = 0x710e,		 /// delay
 
 		SetCorrectionTable = 0x5111, /// index, data[], each columns nBytesPerColumn
@@ -94,12 +102,14 @@ namespace CalriNo.CommonLib.Protocol
 		SetLaserEnableTimeout = 0x111c,
 		SetGalvoDACConfig = 0x111d,
 		WaitForIO = 0x911f,
+		PulseExtInEnableB = WaitForIO, /// trigger mode and port, timeout, debounce
 		SetLaserPipelineDelay = 0x1120, /// microseconds min/max io setup and hold
 		SetMicrovectorDelay = 0x1121,
 		SetServoConfig = 0x1122,
 
 		OutputTDData = 0x5400,
 		OutputDrawList = 0x1401,
+		DrawExec = OutputDrawList,
 
 		/// <summary>
 		/// Plain decimal codes from 300 to 310 are kept apart from the hex-coded groups above; new

@@ -13,6 +13,12 @@ namespace CalriNo.CommonLib.Protocol
     /// </summary>
     public class LaserConfigData : LaserConfigReader, IBaseXmlWriter, IByteData
     {
+        public const int MAXCORRTABLE = 256;
+        public const int MAXINITSTRINGS = 20;
+        public const int MAXDEINITSTRINGS = 10;
+        public const int MAXNAMESIZE = 256;
+        public const int MAXINITSTRING = 256;
+
         private CultureInfo usCulture;
 
         #region Constructors

@@ -1,4 +1,3 @@
-using CalriNo.CommonLib.Log;
 using System.IO;
 using System.Net.Sockets;
 

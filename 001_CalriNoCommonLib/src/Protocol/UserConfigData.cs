@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 using CalriNo.CommonLib.Extension;
 using CalriNo.CommonLib.Protocol;
-using CalriNo.CommonLib.Utility;
 
 namespace CalriNo.CommonLib.Protocol {
 /// <summary>

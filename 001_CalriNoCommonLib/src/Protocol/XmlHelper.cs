@@ -25,6 +25,16 @@ namespace CalriNo.CommonLib.Protocol
 			return strIndent;
 		}
 
+		public static string ToXML(object poWriter)
+		{
+			return ToXML(poWriter, 0, false);
+		}
+
+		public static string ToXML(object poWriter, uint puiTabIndent)
+		{
+			return ToXML(poWriter, puiTabIndent, false);
+		}
+
 		/// <summary>
 		/// With bFragment false the output is a complete document with header and footer around the
 		/// body; poWriter must implement IBaseXmlWriter.
