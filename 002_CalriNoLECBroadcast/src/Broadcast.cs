@@ -175,7 +175,7 @@ namespace CalriNo.LECBroadcast
 					{
 
 						// Check if client is still using these broadcast records
-						if (broadcastRecords.ShareCountAt(nIndex) < 1) {
+						if (broadcastRecords.ShareCountAt(nIndex) <= 1) {
 						
 							// Break thread loop and wait for it to exit
 							oReceiveThread = (LECReceiveThread)broadcastRecords[nIndex];

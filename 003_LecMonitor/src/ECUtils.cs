@@ -13,6 +13,23 @@ using CalriNo.LECBroadcast;
 public class ECUtils
 {
     private static StreamWriter m_oLog = null;
+
+    /// <summary>
+    /// Element and attribute names read from the controller's XML: SysInfo, the Control
+    /// configuration's file names, and the broadcast server list.
+    /// </summary>
+    public const string strAVer = "AVer";
+    public const string strFPGAFirmVer = "FPGAFirmVer";
+    public const string strIP = "IP";
+    public const string strPort = "Port";
+    public const string strLensFile = "LensFile";
+    public const string strLaserFile = "LaserFile";
+    public const string strUserFile = "UserFile";
+    public const string strCorrFile1 = "CorrFile1";
+    public const string strCorrFile2 = "CorrFile2";
+    public const string strPerfFile = "PerformanceFile";
+    public const string strLEC = "LEC";
+    public const string strName = "name";
     /// <summary>
     /// Values are Win32 console attribute bits and combine with |. FOREGROUND_WHITE is 7 =
     /// BLUE|GREEN|RED, and RED|INTENSITY gives 4|8 = 12.

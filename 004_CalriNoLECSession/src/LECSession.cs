@@ -336,7 +336,7 @@ namespace CalriNo.LECSession{
 			int iEnableJobCmd = lstBeginJobCmds.Add(oEnableJobCmd);
 
 			if(EnableMOTF){
-				AtCommand oMotfCmd = new AtCommand(LECOpcodes.SetMotfEnable, 1);
+				AtCommand oMotfCmd = new AtCommand(LECOpcodes.SetMotfEnable, (short)1);
 				int iMOTFEnableCmd = lstBeginJobCmds.Add(oMotfCmd);
 			}
 			// Emitted even without MOTF enabled whenever a wait count is set.

@@ -334,9 +334,11 @@ namespace CalriNo.CommonLib.Protocol
 
                 switch (pusOpcode)
                 {
-                    // All WaitForMotfCount strings, and string 1 of SetCorrectionTable, are signed
-                    // 32-bit values split into low and high words.
+                    // All WaitForMotfCount, LaserOn and LongDelay strings, and string 1 of
+                    // SetCorrectionTable, are signed 32-bit values split into low and high words.
                     case LECOpcodes.WaitForMotfCount:
+                    case LECOpcodes.LaserOn:
+                    case LECOpcodes.LongDelay:
                         {
                             nbIsMotfCount = true;
                         }

@@ -313,12 +313,12 @@ namespace CalriNo.CommonLib.Protocol
 					case LECOpcodes.LongDelay:
 						// Prepends a 0 parameter; this is done on every pass, so it relies on the
 						// single pass guarded by m_bProcessCommands.
-						oCommand.Parameters.Insert( 0, 0 );
+						oCommand.Parameters.Insert( 0, (short)0 );
 						break;
 
 					case LECOpcodes.WaitForMotfCount:
 					case LECOpcodes.SetMotfCalFactor:
-						oCommand.Parameters.Insert( 0, 0 );
+						oCommand.Parameters.Insert( 0, (short)0 );
 						break;
 							
 					case LECOpcodes.JumpAbs:

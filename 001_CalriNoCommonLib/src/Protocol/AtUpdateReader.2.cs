@@ -29,7 +29,7 @@ namespace CalriNo.CommonLib.Protocol
 
 			int	nIndex = 0;
 
-			nAdditionalInfoLength	  = pbPacketStream.ValueLength(nIndex, 4);
+			nAdditionalInfoLength	  = BitConverter.ToInt32(pbPacketStream, nIndex);
 			nIndex					 += 4;
 			// Each length is checked against the bytes that remain before it is used, so a
 			// truncated or oversized field throws ArgumentException.
@@ -44,7 +44,7 @@ namespace CalriNo.CommonLib.Protocol
 			// Filenames are appended to the existing list, so parsing twice accumulates entries.
 			while (nIndex < pbPacketStream.Length)
 			{
-				nFilenameLength	  = pbPacketStream.ValueLength(nIndex, 4);
+				nFilenameLength	  = BitConverter.ToInt32(pbPacketStream, nIndex);
 				nIndex			 += 4;
 				CheckFieldLength(pbPacketStream, nIndex, nFilenameLength);
 				m_lstFilenames.Add(pbPacketStream.ValueString(nIndex, nFilenameLength));

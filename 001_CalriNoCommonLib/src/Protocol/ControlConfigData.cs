@@ -323,6 +323,9 @@ namespace CalriNo.CommonLib.Protocol
 			poWrite.WriteElementString("UserFile", Path.GetFileNameWithoutExtension(this.UserFile));
 
 			poWrite.WriteWhitespace("\r\n" + strIndent + "\t");
+			poWrite.WriteElementString("PerformanceFile", Path.GetFileNameWithoutExtension(this.PerformanceFile));
+
+			poWrite.WriteWhitespace("\r\n" + strIndent + "\t");
 			poWrite.WriteElementString("MotfCapable", this.MotfCapable.ToString());
 
 			poWrite.WriteWhitespace("\r\n" + strIndent + "\t");

@@ -399,9 +399,7 @@ namespace CalriNo.CommonLib.Protocol
 
             poWrite.WriteWhitespace("\r\n" + strIndent + "\t");
             poWrite.WriteWhitespace("\t");
-            // The BroadcastChannel Port is written from DPort, not BPort. So after a save and
-            // reload, BPort takes the data channel's port value.
-            poWrite.WriteElementString("Port", DPort.ToString());
+            poWrite.WriteElementString("Port", BPort.ToString());
 
             poWrite.WriteWhitespace("\r\n" + strIndent + "\t");
             poWrite.WriteWhitespace("\t");

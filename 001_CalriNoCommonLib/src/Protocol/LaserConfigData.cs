@@ -86,7 +86,7 @@ namespace CalriNo.CommonLib.Protocol
             this.TickleWidth        = BitConverter.ToInt32(pbPacketStream, nIndex);                 nIndex += 4;
             this.TickleFrequency    = BitConverter.ToSingle(pbPacketStream, nIndex);                nIndex += 4;
             this.TickleWidth2       = BitConverter.ToInt32(pbPacketStream, nIndex);                 nIndex += 4;
-            this.TickleFrequency2   = BitConverter.ToInt32(pbPacketStream, nIndex);                 nIndex += 4;
+            this.TickleFrequency2   = BitConverter.ToSingle(pbPacketStream, nIndex);                 nIndex += 4;
             this.MinDutyCycle       = BitConverter.ToInt32(pbPacketStream, nIndex);                 nIndex += 4;
             this.MaxDutyCycle       = BitConverter.ToInt32(pbPacketStream, nIndex);                 nIndex += 4;
             this.LaserType          = BitConverter.ToInt32(pbPacketStream, nIndex);                 nIndex += 4;

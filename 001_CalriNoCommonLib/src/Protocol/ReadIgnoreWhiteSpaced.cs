@@ -22,10 +22,9 @@ namespace CalriNo.CommonLib.Protocol
         public override int Read(byte[] buffer, int offset, int count)
         {
             var result = m_fsRead.Read(buffer, offset, count);
-            // The loop covers the whole buffer, not just the bytes read from offset, so bytes
-            // already in the rest of the array are also rewritten. Each byte is replaced one for
-            // one, so the count returned is unchanged.
-            for( int i = 0; i < buffer.Length; ++i)
+            // Only the bytes just read are rewritten, each one for one, so the count returned is
+            // unchanged.
+            for( int i = offset; i < offset + result; ++i)
             {
                 if( buffer[i] == '\n')
                 {
