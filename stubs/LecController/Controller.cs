@@ -480,7 +480,10 @@ public class Controller
             oSys.NodeMACAddress = string.Format("02:00:{0:X2}:{1:X2}:{2:X2}:{3:X2}", abIP[0], abIP[1], abIP[2], abIP[3]);
             oSys.Address = m_ipAddress;
             oSys.TCPPortNumber = m_oAdmin.DPort;
-            oSys.StateCode = m_bBusy ? 1u : 0u;
+            // The listener's state codes: 0 free, 1 connected, 16 busy, 64 busy and connected.
+            bool bConnected;
+            lock (m_lstEventStreams) bConnected = m_lstEventStreams.Count > 0;
+            oSys.StateCode = (m_bBusy || m_bSuspended) ? (bConnected ? 64u : 16u) : (bConnected ? 1u : 0u);
             StatInfoData oStat = new StatInfoData();
             oStat.StreamVersion = "StreamVersion0x03d=2";
             oStat.XPosition = m_sLastX;
