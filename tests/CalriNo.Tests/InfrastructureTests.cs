@@ -80,6 +80,9 @@ public class InfrastructureTests
         Assert.True(oThread.Work > 1);
         oThread.InterruptThread();
         Assert.True(oThread.StopThread());
+        // The worker clears IsThreadRunning just after it releases StopThread.
+        for (int i = 0; i < 100 && oThread.IsThreadRunning; i++)
+            Thread.Sleep(10);
         Assert.False(oThread.IsThreadRunning);
         Assert.Equal(2, oThread.Interrupts);
         Assert.Equal(1, oThread.Terminations);
