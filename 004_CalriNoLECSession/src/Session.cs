@@ -19,19 +19,17 @@ namespace CalriNo.LECSession
 	public class Session : ILecSession
 	{
 		#region Status codes
-		public const uint Success = 0;
-		public const uint Error_CommunicationLink = 2;
-		public const uint Error_InvalidParameter = 9;
-		public const uint Error_UnknownData = 15;
-		public const uint Error_EventHandling = 16;
-		public const uint Error_Exception = 23;
-		public const uint Error_Timeout = 24;
+		const uint Success = 0;
+		const uint Error_CommunicationLink = 2;
+		const uint Error_UnknownData = 15;
+		const uint Error_EventHandling = 16;
+		const uint Error_Timeout = 24;
 		#endregion
 
 		#region Opcodes of the job storage requests
-		public const uint SaveJobOpcode = 9;
-		public const uint ManageJobOpcode = 11;
-		public const uint JobNameListOpcode = 12;
+		const uint SaveJobOpcode = 9;
+		const uint ManageJobOpcode = 11;
+		const uint JobNameListOpcode = 12;
 		#endregion
 
 		public event MessageEventHandler OnMessageEvent;
@@ -41,12 +39,8 @@ namespace CalriNo.LECSession
 		/// <summary>
 		/// Seconds between heartbeats, and seconds without an answer before the link counts as lost.
 		/// </summary>
-		public int HeartbeatPeriod = 1;
-		public uint HeartbeatRetry = 5;
-
-		public Session()
-		{
-		}
+		const int HeartbeatPeriod = 1;
+		const uint HeartbeatRetry = 5;
 
 		#region ILecSession
 
@@ -329,12 +323,12 @@ namespace CalriNo.LECSession
 			}
 		}
 
-		public static byte[] NameBytes(string pstrName)
+		private static byte[] NameBytes(string pstrName)
 		{
 			return Join(BitConverter.GetBytes(pstrName.Length), Encoding.ASCII.GetBytes(pstrName));
 		}
 
-		public static byte[] Join(byte[] abFirst, byte[] abSecond)
+		private static byte[] Join(byte[] abFirst, byte[] abSecond)
 		{
 			byte[] abResult = new byte[abFirst.Length + abSecond.Length];
 			Array.Copy(abFirst, 0, abResult, 0, abFirst.Length);

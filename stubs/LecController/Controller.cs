@@ -51,7 +51,7 @@ public class Controller
         // data gives.
         ControlConfigData oControl = new ControlConfigData();
         Store(AdminConfigData.Opcode, "AdminConfig", m_oAdmin.ToXML());
-        Store(ControlConfigReader.Opcode, Path.GetFileNameWithoutExtension(m_oAdmin.ControlFile), oControl.ToXML());
+        Store(ControlConfigReader.Opcode, m_oAdmin.ControlFile, oControl.ToXML());
         Store(LensConfigReader.Opcode, oControl.LensFile, new LensConfigData().ToXML());
         Store(LaserConfigReader.Opcode, oControl.LaserFile, new LaserConfigData().ToXML());
         Store(UserConfigReader.Opcode, oControl.UserFile, new UserConfigData().ToXML());
