@@ -831,7 +831,7 @@ namespace CalriNo.LECBroadcast
 
 				// Check for same server MAC or already in list advertised packet type and process
 				if (((pipAddress == null || oAdPacket.ServerAddress == null) && oAdPacket.ServerData.MACAddressString.CompareTo(newDataPackage.MACAddressString) == 0 ||
-					(pipAddress != null && oAdPacket.ServerAddress != null && oAdPacket.ServerData.MACAddressString.CompareTo(newDataPackage.MACAddressString) == 0)) && 
+					(pipAddress != null && oAdPacket.ServerAddress != null && oAdPacket.ServerAddress.Equals(pipAddress))) && 
 					oAdPacket.GetDataType() == newDataPackage.GetType()) {
 
 					// Update server address

@@ -84,6 +84,40 @@ public class BroadcastTests
     }
 
     [Fact]
+    public void StatInfoOfTwoControllersIsKeptByAddress()
+    {
+        Broadcast oBroadcast = Broadcast.Instance;
+        int iClient = Attach();
+        try
+        {
+            WaitForData(iClient, "127.0.0.1", 7);
+            StatInfoData oStat = new StatInfoData();
+            oStat.StreamVersion = "StreamVersion0x03d=2";
+            oStat.XPosition = 1234;
+            ServerAdPacket oPacket = new ServerAdPacket();
+            oPacket.Address = System.Net.IPAddress.Parse("127.0.0.2");
+            oPacket.Opcode = 7;
+            oPacket.Data = oStat.ToBytes();
+            oPacket.DataSize = (uint)oPacket.Data.Length;
+            byte[] abPacket = oPacket.ToBytes();
+            // The second controller's StatInfo must not take the place of the first one's.
+            BaseConfig oFirst, oSecond = null;
+            for (int i = 0; i < 50 && oBroadcast.getBroadcastData(iClient, "127.0.0.2", 7, out oSecond) != 0; i++)
+            {
+                new System.Net.Sockets.UdpClient().Send(abPacket, abPacket.Length, "127.0.0.1", 11000);
+                Thread.Sleep(100);
+            }
+            Assert.Equal((short)1234, ((StatInfoData)oSecond).XPosition);
+            Assert.Equal(0u, oBroadcast.getBroadcastData(iClient, "127.0.0.1", 7, out oFirst));
+            Assert.NotSame(oFirst, oSecond);
+        }
+        finally
+        {
+            oBroadcast.clientDetachBroadcast(iClient);
+        }
+    }
+
+    [Fact]
     public void StatesArePersistedOrSetOnce()
     {
         Broadcast oBroadcast = Broadcast.Instance;

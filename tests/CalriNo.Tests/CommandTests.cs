@@ -73,6 +73,22 @@ public class CommandTests
     }
 
     [Fact]
+    public void CornerDelaysFollowTheTurnPast180Degrees()
+    {
+        AtObject oObject = new AtObject();
+        oObject.Add(new AtCommand(LECOpcodes.SetVariPolyDelayFlag, new string[] { "1" }));
+        oObject.Add(new AtCommand(LECOpcodes.SetPolyDelay, new string[] { "100" }));
+        oObject.Add(new AtCommand(LECOpcodes.JumpAbs, new string[] { "1000", "0" }));
+        oObject.Add(new AtCommand(LECOpcodes.MarkAbs, new string[] { "1000", "1000" }));
+        oObject.Add(new AtCommand(LECOpcodes.MarkAbs, new string[] { "1174", "15" }));
+        oObject.Add(new AtCommand(LECOpcodes.MarkAbs, new string[] { "2000", "15" }));
+        ArrayList lstCommands = oObject.ToCommands();
+        // Turns of 170 and 80 degrees: 100 * (1 - cos).
+        Assert.Equal((short)198, ((AtCommand)lstCommands[1]).Parameters[5]);
+        Assert.Equal((short)82, ((AtCommand)lstCommands[2]).Parameters[5]);
+    }
+
+    [Fact]
     public void DrawListCarriesCountAndDistances()
     {
         byte[] abDraw = new AtCommand(LECOpcodes.OutputDrawList, new ArrayList(new string[] { "0", "0", "3", "4" })).ToBytes();

@@ -376,7 +376,7 @@ namespace CalriNo.CommonLib.Protocol
 									// Turns above 180 are folded back. Example: 270 becomes 90.
 									if ( dAngleDiff > 180.0 )
 									{
-										dAngleDiff -= 180.0;
+										dAngleDiff = 360.0 - dAngleDiff;
 									}
 									currCommand.Parameters[ 5 ] = (short)( CalcScaleDelay( dAngleDiff ) * siLongPolyDelay );
 								}
