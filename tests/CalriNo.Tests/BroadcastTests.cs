@@ -75,9 +75,15 @@ public class BroadcastTests
         oSys.FriendlyName = "Probe";
         oSys.NodeMACAddress = "02:00:00:00:00:99";
         oSys.StateCode = puiStateCode;
+        Send(1, oSys.ToBytes(), null);
+    }
+
+    static void Send(uint puiOpcode, byte[] pabData, System.Net.IPAddress pipAddress)
+    {
         ServerAdPacket oPacket = new ServerAdPacket();
-        oPacket.Opcode = 1;
-        oPacket.Data = oSys.ToBytes();
+        oPacket.Address = pipAddress;
+        oPacket.Opcode = puiOpcode;
+        oPacket.Data = pabData;
         oPacket.DataSize = (uint)oPacket.Data.Length;
         byte[] abPacket = oPacket.ToBytes();
         new System.Net.Sockets.UdpClient().Send(abPacket, abPacket.Length, "127.0.0.1", 11000);
@@ -94,17 +100,11 @@ public class BroadcastTests
             StatInfoData oStat = new StatInfoData();
             oStat.StreamVersion = "StreamVersion0x03d=2";
             oStat.XPosition = 1234;
-            ServerAdPacket oPacket = new ServerAdPacket();
-            oPacket.Address = System.Net.IPAddress.Parse("127.0.0.2");
-            oPacket.Opcode = 7;
-            oPacket.Data = oStat.ToBytes();
-            oPacket.DataSize = (uint)oPacket.Data.Length;
-            byte[] abPacket = oPacket.ToBytes();
             // The second controller's StatInfo must not take the place of the first one's.
             BaseConfig oFirst, oSecond = null;
             for (int i = 0; i < 50 && oBroadcast.getBroadcastData(iClient, "127.0.0.2", 7, out oSecond) != 0; i++)
             {
-                new System.Net.Sockets.UdpClient().Send(abPacket, abPacket.Length, "127.0.0.1", 11000);
+                Send(7, oStat.ToBytes(), System.Net.IPAddress.Parse("127.0.0.2"));
                 Thread.Sleep(100);
             }
             Assert.Equal((short)1234, ((StatInfoData)oSecond).XPosition);
