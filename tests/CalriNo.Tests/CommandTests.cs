@@ -70,6 +70,17 @@ public class CommandTests
         Assert.Equal(2, lstCommands.Count);
         AtCommand oMark = (AtCommand)lstCommands[1];
         Assert.Equal(new object[] { (short)3, (short)4, (short)0, (short)5, (short)0, (short)7 }, oMark.Parameters.ToArray());
+
+        // A cleared object processes its new commands.
+        oObject.Clear();
+        oObject.Add(new AtCommand(LECOpcodes.SetJumpDelay, new string[] { "100" }));
+        oObject.Add(new AtCommand(LECOpcodes.SetVariJumpDelay, new string[] { "90", "1000" }));
+        oObject.Add(new AtCommand(LECOpcodes.JumpAbs, new string[] { "0", "0" }));
+        oObject.Add(new AtCommand(LECOpcodes.JumpAbs, new string[] { "300", "400" }));
+        lstCommands = oObject.ToCommands();
+        Assert.Equal(2, lstCommands.Count);
+        // A jump of 500 within the distance of 1000: 500 * (100 - 90) / 1000.
+        Assert.Equal((short)5, ((AtCommand)lstCommands[1]).Parameters[5]);
     }
 
     [Fact]

@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using CalriNo.CommonLib.Protocol;
 using Xunit;
 
@@ -53,6 +55,36 @@ public class ConfigurationTests
         CalriNo.CommonLib.General.Point3D oOffset = (CalriNo.CommonLib.General.Point3D)oTable[64 * 65 + 64];
         Assert.Equal(0, 32768 + oOffset.X, 0);
         Assert.Equal(46341, 32768 + oOffset.Y, 0);
+    }
+
+    [Fact]
+    public void DecimalsAreWrittenAndReadAlikeInEveryCulture()
+    {
+        CultureInfo oCulture = Thread.CurrentThread.CurrentCulture;
+        Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            ControlConfigData oControl = new ControlConfigData();
+            oControl.MotfCalGain = 1.5f;
+            ControlConfigReader oControlBack = new ControlConfigReader();
+            oControlBack.FromXML(oControl.ToXML().Replace("1.5", "2.5"));
+            Assert.Equal(2.5f, oControlBack.MotfCalGain);
+
+            UserConfigData oUser = new UserConfigData();
+            oUser.XGain = 1.25f;
+            UserConfigReader oUserBack = new UserConfigReader();
+            oUserBack.FromXML(oUser.ToXML().Replace("1.25", "0.75"));
+            Assert.Equal(0.75f, oUserBack.XGain);
+
+            CorrTableData oTable = new CorrTableData();
+            oTable.FromXML("<Data type='CorrTableData'><x-axis>1.5,2</x-axis><y-axis>0,0</y-axis><z-axis>0,0</z-axis></Data>");
+            Assert.Equal(1.5, ((CalriNo.CommonLib.General.Point3D)oTable[0]).X);
+            Assert.Contains("<x-axis>1.5,2,", oTable.ToXML());
+        }
+        finally
+        {
+            Thread.CurrentThread.CurrentCulture = oCulture;
+        }
     }
 
     [Fact]
@@ -132,6 +164,8 @@ public class ConfigurationTests
         Assert.Equal("f160.txt", LensConfigData.FindLensFile("F160", strDir, ""));
         Assert.Equal("f160", LensConfigData.FindLensFile("F160", strDir, "f160"));
         Assert.Equal("", LensConfigData.FindLensFile("F254", strDir, ""));
+        Assert.Equal("", LensConfigData.FindLensFile("F160", null, ""));
+        Assert.Throws<DirectoryNotFoundException>(() => oLens.ToFile(Path.Combine(strDir, "missing", "f160.txt")));
 
         File.WriteAllLines(Path.Combine(strDir, "hand.txt"), new string[] { "name=F254", "calfactor=812", "focallength=254", "3D=1" });
         LensConfigData oRead = new LensConfigData();

@@ -34,6 +34,26 @@ public class GeometryTests
     }
 
     [Fact]
+    public void SixValueMatricesInvertAndNegativeAnglesTurn()
+    {
+        Matrix oAffine = new Matrix();
+        oAffine.SetMatrix(new double[] { 2, 0, 0, 2, 4, 6 });
+        Point3D oBack = oAffine.SetToInverse().ApplyTransform(oAffine.ApplyTransform(new Point3D(1, 3, 0)));
+        Assert.Equal(1, oBack.X, 9);
+        Assert.Equal(3, oBack.Y, 9);
+        Matrix oPlain = new Matrix();
+        oPlain.SetMatrix(1, 0, 0, 1, 0, 0);
+        Assert.True(oPlain.IsIdentity());
+
+        // -90 degrees turns as 270 does.
+        Matrix oTurn = new Matrix();
+        oTurn.ModifyMatrix(1, 1, 0, 0, -90);
+        Point3D oPt = oTurn.ApplyTransform(new Point3D(1, 0, 0));
+        Assert.Equal(0, oPt.X, 9);
+        Assert.Equal(1, oPt.Y, 9);
+    }
+
+    [Fact]
     public void PointArithmeticAndDistance()
     {
         Point3D oA = new Point3D(1, 2, 2);

@@ -62,10 +62,15 @@ public class InfrastructureTests
     class CountingThread : BaseThread
     {
         public int Work, Interrupts, Terminations;
-        public bool FailInit;
+        public bool FailInit, ThrowInit;
         public int StopAfter = int.MaxValue;
         public CountingThread() { ChildTerminateWait = 10; }
-        protected override bool InitializeWorkThread() { return !FailInit; }
+        protected override bool InitializeWorkThread()
+        {
+            if (ThrowInit)
+                throw new InvalidOperationException("no channel");
+            return !FailInit;
+        }
         protected override bool ExecuteWorkThread() { return ++Work < StopAfter; }
         protected override void InterruptWorkThread(bool pbAbort) { Interrupts++; }
         protected override bool TerminateWorkThread() { Terminations++; return true; }
@@ -95,6 +100,13 @@ public class InfrastructureTests
         oFailing.FailInit = true;
         Assert.False(oFailing.StartThread());
         Assert.Equal(0, oFailing.Work);
+        CountingThread oThrowing = new CountingThread();
+        oThrowing.ThrowInit = true;
+        bool bStarted = true;
+        Thread oStart = new Thread(() => bStarted = oThrowing.StartThread());
+        oStart.Start();
+        Assert.True(oStart.Join(5000));
+        Assert.False(bStarted);
 
         CountingThread oEnding = new CountingThread();
         oEnding.StopAfter = 3;
@@ -104,6 +116,10 @@ public class InfrastructureTests
         Assert.False(oEnding.IsThreadRunning);
         Assert.Equal(3, oEnding.Work);
         Assert.Equal(1, oEnding.Terminations);
+        // Stopping a worker that has already ended returns at once.
+        Thread oStop = new Thread(() => oEnding.StopThread());
+        oStop.Start();
+        Assert.True(oStop.Join(5000));
     }
 
     [Fact]
@@ -116,6 +132,7 @@ public class InfrastructureTests
         Assert.True(ArrayEx.CompareTo(abData, 6, new byte[] { 0, (byte)'x', (byte)'y' }, 1, 0));
         Assert.Equal(4, abData.ValueLength(0, 8, Encoding.ASCII));
         Assert.Equal(4, Encoding.Unicode.GetBytes("ab\0c").ValueLength(0, 8));
+        Assert.Equal(2, new byte[] { 1, 2, 0 }.ValueLength(0, 3, Encoding.Unicode));
         Assert.Equal("xy", abData.ValueString(6, 2));
         Assert.Equal(new byte[] { 76, 69, 0, 0 }, ArrayEx.Resize(abData, 4, 2));
         Assert.Equal(16, ArrayEx.Create(16).Length);

@@ -24,6 +24,13 @@ public class PacketTests
         Assert.Equal(6u, oBack.Opcode);
         Assert.Equal(new byte[] { 1, 2, 3 }, oBack.Data);
 
+        // A stream cut inside the data size keeps the fields before it.
+        byte[] abCut = new byte[30];
+        Array.Copy(abPacket, abCut, abCut.Length);
+        TransmitPacket oCut = new TransmitPacket(abCut);
+        Assert.Equal(6u, oCut.Opcode);
+        Assert.Equal(0u, oCut.DataSize);
+
         abPacket[0] = (byte)'X';
         TransmitPacket oForeign = new TransmitPacket(abPacket);
         Assert.Equal(0u, oForeign.Opcode);
@@ -69,7 +76,7 @@ public class PacketTests
     }
 
     [Fact]
-    public void StatusInformationKeepsTheWideDioOfVersion2()
+    public void StatusInformationKeepsTheDioWidthOfItsVersion()
     {
         StatInfoData oStat = new StatInfoData();
         oStat.StreamVersion = "StreamVersion0x03d=2";
@@ -81,6 +88,12 @@ public class PacketTests
         Assert.Equal(-300, oBack.XPosition);
         Assert.Equal(42, oBack.JobDataCounter);
         Assert.Contains("<JobDataCntr>42</JobDataCntr>", oBack.ToXML());
+
+        oStat.StreamVersion = "StreamVersion0x03d=1";
+        oStat.CurrentDIO = 0x1234;
+        StatInfoData oNarrow = new StatInfoData(oStat.ToBytes());
+        Assert.Equal(0x1234u, oNarrow.CurrentDIO);
+        Assert.Equal(42, oNarrow.JobDataCounter);
     }
 
     [Fact]

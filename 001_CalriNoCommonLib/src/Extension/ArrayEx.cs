@@ -174,9 +174,7 @@ public static class ArrayEx
 		while( pi < piCmpStart+piLength )
 		{
 			pbOrc = true;
-			// The inner loop can read past the end of the array when piLength is not a multiple of
-			// the character width.
-			for(pj=pi; pj<pi+pk; pj++)
+			for(pj=pi; pj<pi+pk && pj<pbCmp.Length; pj++)
 			{
 				if( pbCmp[pj] == 0 )
 					continue;

@@ -330,11 +330,12 @@ namespace CalriNo.CommonLib.General
                     return;
                 }
 
+                lock (thisLock)
                 try
                 {
                     // The file is opened here only for level 0 calls; at other levels bytes go to
-                    // the file only if Log already opened it. Unlike Log, this method does not
-                    // take thisLock.
+                    // the file only if Log already opened it. Like Log, this method holds thisLock
+                    // while it uses the writer.
                     if ((m_strLogFile.Length > 0) && (m_oLog == null) && (piLevel == 0))
                     {
                         m_oLog = new StreamWriter(m_strLogFile, true);
@@ -469,7 +470,8 @@ namespace CalriNo.CommonLib.General
         /// </summary>
         public void LogTemp(string opCode, int intValue)
         {
-            int i = stringArray.Add(opCode + ":  " + intValue.ToString());
+            lock (thisLock)
+                stringArray.Add(opCode + ":  " + intValue.ToString());
         }
 
         public void LogTemp(int piLevel, string opCode, int intValue)

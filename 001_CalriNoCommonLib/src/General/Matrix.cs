@@ -160,8 +160,7 @@ namespace CalriNo.CommonLib.General
 			//Set the matrix to zeroes.
 			Array.Clear(this.m_dC, 0, 9);
 
-			// A rotation of 0, or any negative angle, leaves cos at 1 and sin at 0, so there is no
-			// rotation.
+			// A rotation of 0 leaves cos at 1 and sin at 0, so there is no rotation.
 			dCos = 1;
 			dSin = 0;
 
@@ -182,7 +181,7 @@ namespace CalriNo.CommonLib.General
 				dSin = -1;
 			}
 			//Compute trig values based on angle.
-			else if (pdRotation > 0)
+			else if (pdRotation != 0)
 			{
 				// Degrees are converted to radians by multiplying by pi/180. For example, 45 gives
 				// about 0.7854.
@@ -236,8 +235,6 @@ namespace CalriNo.CommonLib.General
 		/// </summary>
 		public void SetMatrix(double A, double B, double C, double D, double Xo, double Yo)
 		{
-			// Element [8] is left at 0 after clearing, so IsIdentity and SetToInverse see a zero
-			// bottom-right value.
 			Array.Clear(this.m_dC, 0, 9);
 
 			this.m_dC[0] = A;
@@ -246,6 +243,7 @@ namespace CalriNo.CommonLib.General
 			this.m_dC[3] = C;
 			this.m_dC[4] = D;
 			this.m_dC[5] = Yo;
+			this.m_dC[8] = 1;
 		}
 
 		/// <summary>
@@ -263,6 +261,7 @@ namespace CalriNo.CommonLib.General
 			this.m_dC[3] = affineTransform[2];
 			this.m_dC[4] = affineTransform[3];
 			this.m_dC[5] = affineTransform[5];
+			this.m_dC[8] = 1;
 		}
 
 		/// <summary>
@@ -270,7 +269,7 @@ namespace CalriNo.CommonLib.General
 		/// </summary>
 		public void SetToIdentity()
 		{
-			// Element [8] is set to 1 here, unlike in SetMatrix, so a full 3x3 inverse is defined.
+			// Element [8] is set to 1 here, as in SetMatrix, so a full 3x3 inverse is defined.
 			Array.Clear(this.m_dC, 0, 9);
 
 			this.m_dC[0] = 1;
@@ -284,8 +283,8 @@ namespace CalriNo.CommonLib.General
 		/// </summary>
 		public Matrix SetToInverse()
 		{
-			// det holds the reciprocal of the determinant. A singular matrix, including any set by
-			// SetMatrix whose [8] is 0, gives infinity or NaN, with no exception.
+			// det holds the reciprocal of the determinant. A singular matrix gives infinity or NaN,
+			// with no exception.
 			double	det = 1.0/(this.m_dC[0]*(this.m_dC[4]*this.m_dC[8] - this.m_dC[5]*this.m_dC[7])
 								-this.m_dC[1]*(this.m_dC[3]*this.m_dC[8] - this.m_dC[5]*this.m_dC[6])
 								+this.m_dC[2]*(this.m_dC[3]*this.m_dC[7] - this.m_dC[4]*this.m_dC[6]));

@@ -16,8 +16,8 @@ namespace CalriNo.CommonLib.Protocol
 	public class AtObject
 	{
 		/// <summary>
-		/// Set once ProcessCommands has run; it is never reset, so later Add calls or Clear do not
-		/// trigger another pass.
+		/// Set once ProcessCommands has run and reset by Clear, so later Add calls do not trigger
+		/// another pass until the object is cleared.
 		/// </summary>
 		private bool							m_bProcessCommands;
 		private ArrayList						m_lstInstructions;
@@ -234,6 +234,7 @@ namespace CalriNo.CommonLib.Protocol
 		{
 			m_lstInstructions.Clear();
 			objIndex = -1;
+			m_bProcessCommands = false;
 		}
 
 		public void JobCommandsToObject( ArrayList jobCommands )
@@ -399,10 +400,10 @@ namespace CalriNo.CommonLib.Protocol
 						}
 						else if ( uiLength != 0 && bUseVariJumpDelay && (short)uiLength < siVariDistance )
 						{
-							// The per-unit step is worked out in int before multiplying. Example:
-							// long 100, vari 40, distance 20 gives 3; a length of 10 gives 30.
+							// The length is multiplied before dividing by the distance. Example:
+							// long 100, vari 40, distance 20 and a length of 10 give 30.
 							oCommand.Parameters.Add( (short)( (long)uiLength * 
-								( ( siLongJumpDelay - siVariLongJumpDelay ) / siVariDistance ) ) );
+								( siLongJumpDelay - siVariLongJumpDelay ) / siVariDistance ) );
 						}
 						else
 						{

@@ -332,9 +332,7 @@ namespace CalriNo.CommonLib.Protocol
 			poWrite.WriteElementString("MotfEncoderCal", this.MotfEncoderCal.ToString(this.usCulture));
 
 			poWrite.WriteWhitespace("\r\n" + strIndent + "\t");
-			// Unlike MotfEncoderCal, this float uses the current culture, so on some locales it
-			// may be written with a comma.
-			poWrite.WriteElementString("MotfCalGain", this.MotfCalGain.ToString());
+			poWrite.WriteElementString("MotfCalGain", this.MotfCalGain.ToString(this.usCulture));
 
 			poWrite.WriteWhitespace("\r\n" + strIndent + "\t");
 			poWrite.WriteElementString("MotfMode", this.MotfMode.ToString());

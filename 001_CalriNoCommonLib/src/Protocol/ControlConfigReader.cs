@@ -413,9 +413,8 @@ public class ControlConfigReader : BaseConfig, IBaseXmlReader {
 						if ( pxmlRead.NodeType != XmlNodeType.Text ) {
 							break;
 						}
-						// Unlike MotfEncoderCal, this uses the current thread culture, so a
-						// decimal comma locale reads "1.5" differently.
-						MotfCalGain = Convert.ToSingle(Convert.ToDouble(pxmlRead.Value));
+						// Like MotfEncoderCal, parsed with the en-US culture whatever the locale.
+						MotfCalGain = Convert.ToSingle(Convert.ToDouble(pxmlRead.Value,usCulture));
 						break;
 
 					case "MotfMode":

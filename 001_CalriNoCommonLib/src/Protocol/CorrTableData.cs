@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using System.Xml;
 using CalriNo.CommonLib.Extension;
@@ -90,7 +91,8 @@ namespace CalriNo.CommonLib.Protocol
 
 		/// <summary>
 		/// Writes three parallel comma-separated lists, one per axis, in the same point order, e.g.
-		/// offsets (1,2,3) and (4,5,6) give x-axis "1,4", y-axis "2,5", z-axis "3,6".
+		/// offsets (1,2,3) and (4,5,6) give x-axis "1,4", y-axis "2,5", z-axis "3,6", with
+		/// invariant-culture numbers.
 		/// </summary>
 		public virtual void ToXML(XmlTextWriter poWrite, uint puiTabIndent)
 		{
@@ -101,9 +103,9 @@ namespace CalriNo.CommonLib.Protocol
 			StringBuilder	xDelimatedstring = new StringBuilder();
 			foreach(Point3D ptOffset in this.CorrectOffsets)
 			{	if(xDelimatedstring.Length != 0)
-					xDelimatedstring.Append("," + ptOffset.X.ToString());
+					xDelimatedstring.Append("," + ptOffset.X.ToString(CultureInfo.InvariantCulture));
 				else
-					xDelimatedstring.Append(ptOffset.X.ToString());
+					xDelimatedstring.Append(ptOffset.X.ToString(CultureInfo.InvariantCulture));
 			}
 
 			poWrite.WriteElementString("x-axis", xDelimatedstring.ToString());
@@ -112,9 +114,9 @@ namespace CalriNo.CommonLib.Protocol
 			StringBuilder	yDelimatedstring = new StringBuilder();
 			foreach(Point3D ptOffset in this.CorrectOffsets)
 			{	if(yDelimatedstring.Length != 0)
-					yDelimatedstring.Append("," + ptOffset.Y.ToString());
+					yDelimatedstring.Append("," + ptOffset.Y.ToString(CultureInfo.InvariantCulture));
 				else
-					yDelimatedstring.Append(ptOffset.Y.ToString());
+					yDelimatedstring.Append(ptOffset.Y.ToString(CultureInfo.InvariantCulture));
 			}
 			poWrite.WriteElementString("y-axis", yDelimatedstring.ToString());
 
@@ -123,9 +125,9 @@ namespace CalriNo.CommonLib.Protocol
 			StringBuilder	zDelimatedstring = new StringBuilder();
 			foreach(Point3D ptOffset in this.CorrectOffsets)
 			{	if(zDelimatedstring.Length != 0)
-					zDelimatedstring.Append("," + ptOffset.Z.ToString());
+					zDelimatedstring.Append("," + ptOffset.Z.ToString(CultureInfo.InvariantCulture));
 				else
-					zDelimatedstring.Append(ptOffset.Z.ToString());
+					zDelimatedstring.Append(ptOffset.Z.ToString(CultureInfo.InvariantCulture));
 			}
 
 			poWrite.WriteElementString("z-axis", zDelimatedstring.ToString());

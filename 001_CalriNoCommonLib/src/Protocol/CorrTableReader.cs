@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using CalriNo.CommonLib.General;
@@ -173,9 +174,8 @@ namespace CalriNo.CommonLib.Protocol
 					int i = 0; 
 					foreach( string strVal in strSplit)
 					{
-						// Conversion uses the current culture, so in a culture with a decimal
-						// comma the values are parsed differently.
-						double dVal = Convert.ToDouble( strVal.Trim());
+						// Parsed with the invariant culture, as CorrTableData writes them.
+						double dVal = Convert.ToDouble( strVal.Trim(), CultureInfo.InvariantCulture);
 						switch( iIndex )
 						{
 							case 1:

@@ -149,8 +149,8 @@ namespace CalriNo.CommonLib.Protocol
 			string		strFriendlyName;
 			string[]      asPathArray;
 
-			// Either argument empty means no search and an empty result.
-			if ( pstrDisplayName.Length == 0 || pstrPath.Length == 0  )
+			// Either argument empty, or no path, means no search and an empty result.
+			if ( pstrDisplayName.Length == 0 || String.IsNullOrEmpty( pstrPath ) )
 			{
 				return "";
 			}
@@ -354,7 +354,7 @@ namespace CalriNo.CommonLib.Protocol
 		{
 			StreamWriter 	file = null;
 
-			// Write errors are swallowed, so a failed save gives no sign to the caller.
+			// A write error closes the file and is passed on to the caller.
 			try
 			{
 				file = new StreamWriter( pstrFileName, false );    // Open with write access
@@ -376,6 +376,7 @@ namespace CalriNo.CommonLib.Protocol
 				{
 					file.Close();
 				}
+				throw;
 			}
 		}
 

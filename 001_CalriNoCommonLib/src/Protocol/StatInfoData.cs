@@ -117,8 +117,12 @@ namespace CalriNo.CommonLib.Protocol
         /// <returns></returns>
         public virtual byte[] ToBytes()
         {
-            // CurrentDIO is a uint, so it is always written as 4 bytes. The output therefore
-            // matches the revision 2 layout whatever the stored tag says.
+            // CurrentDIO takes the width that the stored tag's revision gives it, as the byte
+            // constructor reads it: 2 bytes for 1, 4 bytes for 2 or a tag without a revision
+            // number, and none for any other revision.
+            int iRev;
+            if (!int.TryParse(StreamVersion.TrimEnd(new char[1]).Substring(StreamVersion.IndexOf('=') + 1), out iRev))
+                iRev = 2;
             byte[]
                 bXPositionAck               = System.BitConverter.GetBytes(XPositionAck), 
                 bYPositionAck               = System.BitConverter.GetBytes(YPositionAck),
@@ -135,10 +139,14 @@ namespace CalriNo.CommonLib.Protocol
                 bCurrentDIO                 = System.BitConverter.GetBytes(CurrentDIO),
                 bJobMarker                  = System.BitConverter.GetBytes(JobMarker),
                 bJobDataCounter             = System.BitConverter.GetBytes(JobDataCounter);
+            if (iRev == 1)
+                bCurrentDIO = System.BitConverter.GetBytes((ushort)CurrentDIO);
+            else if (iRev != 2)
+                bCurrentDIO = new byte[0];
                     
 
             // The version field is a fixed 20 bytes. With the 18-byte fixed part, 4-byte DIO,
-            // 2-byte marker and 4-byte counter, the packet is 48 bytes.
+            // 2-byte marker and 4-byte counter, a revision 2 packet is 48 bytes.
             byte[]
             bPacket = new byte[20+
                 bXPositionAck.Length + 

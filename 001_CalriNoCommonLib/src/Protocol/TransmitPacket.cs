@@ -115,9 +115,9 @@ namespace CalriNo.CommonLib.Protocol
         }
 
         /// <summary>
-        /// Parses a received stream in wire order. Each step returns early once the stream is used
-        /// up, so a short stream leaves the remaining fields at the defaults set by Initialize and
-        /// leaves Data null.
+        /// Parses a received stream in wire order. Each step returns early once the stream has no
+        /// room for the next field, so a short stream leaves the remaining fields at the defaults
+        /// set by Initialize and leaves Data null.
         /// </summary>
         public TransmitPacket(byte[] pbPacketStream)
         {
@@ -134,14 +134,14 @@ namespace CalriNo.CommonLib.Protocol
 
             i += Protocol.Length;
             
-            if (i >= pbPacketStream.Length)
+            if (i + 4 > pbPacketStream.Length)
                 return;
 
             // BitConverter uses the machine's byte order, so the sender must use the same order.
             // The same applies to the opcode and data size below.
             this.m_uiProtocolVersion = (uint)BitConverter.ToInt32(pbPacketStream, i);
             i += 4;
-            if (i >= pbPacketStream.Length)
+            if (i + 4 > pbPacketStream.Length)
                 return;
 
             object[] values = 
@@ -155,7 +155,7 @@ namespace CalriNo.CommonLib.Protocol
             this.m_ipAddress = IPAddress.Parse(strIP);
             // Skips the whole 8-byte slot, not just the 4 address bytes that were read.
             i += TransmitPacket.IPLength;
-            if (i >= pbPacketStream.Length)
+            if (i + 4 > pbPacketStream.Length)
                 return;
 
             values = new Object[] 
@@ -170,13 +170,13 @@ namespace CalriNo.CommonLib.Protocol
             this.m_ipRequestAddress = IPAddress.Parse(strIP);
             i += TransmitPacket.IPLength;
 
-            if (i >= pbPacketStream.Length)
+            if (i + 4 > pbPacketStream.Length)
                 return;
 
             this.m_uiOpcode = (uint)BitConverter.ToInt32(pbPacketStream, i);
             i += 4;
 
-            if (i >= pbPacketStream.Length)
+            if (i + 4 > pbPacketStream.Length)
                 return;
             this.m_uiDataSize = (uint)BitConverter.ToInt32(pbPacketStream, i);
             i += 4;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using CalriNo.CommonLib.Extension;
 using CalriNo.CommonLib.Protocol;
@@ -128,13 +129,12 @@ public class UserConfigData : UserConfigReader, IBaseXmlWriter, IByteData {
 		// ToBytes and byte-constructor round trip.
 		poWrite.WriteElementString("ZOff",ZOffset.ToString());
 		poWrite.WriteWhitespace("\r\n" + strTabs + "\t");
-		// Floats use the current culture's ToString, so the decimal separator in the XML depends
-		// on the machine's locale.
-		poWrite.WriteElementString("XGain",XGain.ToString());
+		// Floats are written with the invariant culture, so the decimal separator is always '.'.
+		poWrite.WriteElementString("XGain",XGain.ToString(CultureInfo.InvariantCulture));
 		poWrite.WriteWhitespace("\r\n" + strTabs + "\t");
-		poWrite.WriteElementString("YGain",YGain.ToString());
+		poWrite.WriteElementString("YGain",YGain.ToString(CultureInfo.InvariantCulture));
 		poWrite.WriteWhitespace("\r\n" + strTabs + "\t");
-		poWrite.WriteElementString("Rotation",Rotation.ToString());
+		poWrite.WriteElementString("Rotation",Rotation.ToString(CultureInfo.InvariantCulture));
 		poWrite.WriteWhitespace("\r\n" + strTabs + "\t");
 		poWrite.WriteElementString("UserVar1",UserVar1.ToString());
 		poWrite.WriteWhitespace("\r\n" + strTabs + "\t");

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Xml;
@@ -299,21 +300,20 @@ namespace CalriNo.CommonLib.Protocol
                             pxmlRead.Read();
                             if (pxmlRead.NodeType != XmlNodeType.Text)
                                 break;
-                            // Parsed with the current thread culture, so the decimal separator
-                            // follows that culture.
-                            XGain = Convert.ToSingle(pxmlRead.Value);
+                            // Parsed with the invariant culture, as UserConfigData writes it.
+                            XGain = Convert.ToSingle(pxmlRead.Value, CultureInfo.InvariantCulture);
                             break;
                         case "YGain":
                             pxmlRead.Read();
                             if (pxmlRead.NodeType != XmlNodeType.Text)
                                 break;
-                            YGain = Convert.ToSingle(pxmlRead.Value);
+                            YGain = Convert.ToSingle(pxmlRead.Value, CultureInfo.InvariantCulture);
                             break;
                         case "Rotation":
                             pxmlRead.Read();
                             if (pxmlRead.NodeType != XmlNodeType.Text)
                                 break;
-                            Rotation = Convert.ToSingle(pxmlRead.Value);
+                            Rotation = Convert.ToSingle(pxmlRead.Value, CultureInfo.InvariantCulture);
                             break;
                         case "UserVar1":
                             pxmlRead.Read();

@@ -99,8 +99,8 @@ namespace CalriNo.CommonLib.Threading
  
         /// <summary>
         /// Blocks until the worker has finished InitializeWorkThread and set mainNotifyEvent, then
-        /// reports whether initialization succeeded. If the worker never signals, this call waits
-        /// forever.
+        /// reports whether initialization succeeded; an initialization that throws counts as
+        /// failed. If the worker never signals, this call waits forever.
         /// </summary>
         public bool StartThread()
         {
@@ -138,13 +138,15 @@ namespace CalriNo.CommonLib.Threading
 
         /// <summary>
         /// Asks the worker to stop and blocks until its cleanup sets mainNotifyEvent. If no worker
-        /// is running, nothing sets the event and the wait does not return.
+        /// is running, it returns at once.
         /// </summary>
         public bool StopThread()
         {
             #region try
             try
             {
+                if (!IsThreadRunning)
+                    return true;
                 int ihandle = this.mainNotifyEvent.Handle.ToInt32();
                 bool b = mainNotifyEvent.Reset();
                 Logging.Instance.Log(this.ToString() + ".BaseThread.StopThread() - mainNotifyEvent reset.");
@@ -183,7 +185,16 @@ namespace CalriNo.CommonLib.Threading
         {
             IsThreadRunning = true;
             #region work thread initialize
-            if (!InitializeWorkThread())
+            bool bInitialized = false;
+            try
+            {
+                bInitialized = InitializeWorkThread();
+            }
+            catch (Exception exp)
+            {
+                Logging.Instance.Log(Logging.ErrorLevels.Error, this.ToString() + ".BaseThread.WorkThread() - Initialization failed - " + exp.Message);
+            }
+            if (!bInitialized)
             {
                 IsThreadRunning = false;
                 // A handle value of -1 is the invalid-handle value, so the event is set only while
