@@ -636,6 +636,7 @@ namespace CalriNo.LECBroadcast
 
 					// Receive broadcast
 					bool b = m_oReceiveEvent.Reset();
+					m_bReceived = null;
 					Thread threadReceive = new Thread(new ThreadStart(this.ReceiveProc));
 					threadReceive.IsBackground = true;
 					threadReceive.Start();
@@ -1274,8 +1275,8 @@ namespace CalriNo.LECBroadcast
 	#region Broadcast data list class
 
 	/// <summary>
-	/// One list shared by all receivers in the process; it has no lock of its own, and its readers
-	/// and writers take none here.
+	/// One list shared by all receivers in the process; it is synchronized, so receive threads and
+	/// client calls may add and read at once.
 	/// </summary>
 	internal sealed class BroadcastPacketList
 	{
@@ -1283,7 +1284,7 @@ namespace CalriNo.LECBroadcast
 
 		private BroadcastPacketList()
 		{
-			packetList = new ArrayList();
+			packetList = ArrayList.Synchronized(new ArrayList());
 		}
 		#endregion
 		

@@ -63,7 +63,7 @@ public class ECBroadcast
         // Retries once a second with no limit, so this blocks until the named controller answers.
         while(true)
         {
-            if( 0 != iA.getBroadcastData(piClientId, strECName, (uint)CalriNo.LECBroadcast.BroadcastDataType.BLDT_SYSINFO, out strSysInfo) )
+            if( 0 != iA.getBroadcastData(piClientId, strECName, (int)CalriNo.LECBroadcast.BroadcastDataType.BLDT_SYSINFO, out strSysInfo) )
             {
                 System.Console.Write(".");
                 System.Threading.Thread.Sleep(1000);
@@ -92,7 +92,7 @@ public class ECBroadcast
         // Like ReadSysInfo, this waits indefinitely for an answer.
         while(true)
         {
-            if( 0 != iA.getBroadcastData(piClientId, strECName, (uint)CalriNo.LECBroadcast.BroadcastDataType.BLDT_STATINFO, out strStatInfo) )
+            if( 0 != iA.getBroadcastData(piClientId, strECName, (int)CalriNo.LECBroadcast.BroadcastDataType.BLDT_STATINFO, out strStatInfo) )
             {
                 System.Console.Write(".");
                 System.Threading.Thread.Sleep(1000);

@@ -182,10 +182,10 @@ public class ECUtils
                 strOutString=pxmlRead.Value; 
                 break;
 
-            // A closing tag with the searched name ends the search, whether or not a value was
-            // found.
+            // A closing tag with the searched name ends the search once the wanted element has
+            // been reached, whether or not a value was found.
             case XmlNodeType.EndElement:
-                if(( pxmlRead.Name != strSearchElement))
+                if(( pxmlRead.Name != strSearchElement) || ( fStartOk == false ))
                 {   break;   /* skip 2nd level duplication */      }
 
                 fSearch = false;
@@ -266,8 +266,8 @@ public class ECUtils
     static public void GetLocalIPAddress(out string strLocalIPAddress)
     {
         RegistryKey localMachine = Registry.LocalMachine;
-        // The keys are opened for writing as well as reading, so this needs rights to change HKLM.
-        localMachine = localMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Services\\Tcpip\\Parameters\\Interfaces", true);
+        // The keys are opened for reading only.
+        localMachine = localMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Services\\Tcpip\\Parameters\\Interfaces");
         strLocalIPAddress = "0.0.0.0";
         int ifaceCounter = 0;
         bool fIsDHCP = false;
@@ -277,7 +277,7 @@ public class ECUtils
         {
             string interfaceName = interfaceNames[i];
             fIsDHCP = false;
-            RegistryKey interfaceKey = localMachine.OpenSubKey(interfaceName, true);
+            RegistryKey interfaceKey = localMachine.OpenSubKey(interfaceName);
             if ((interfaceKey.GetValue("DhcpIPAddress") == null || interfaceKey.GetValue("DhcpIPAddress").ToString().CompareTo("0.0.0.0") == 0 || interfaceKey.GetValue("EnableDHCP") == null || !("1" == interfaceKey.GetValue("EnableDHCP").ToString()) || interfaceKey.GetValue("DhcpRetryStatus") == null))
             {
             }
@@ -306,11 +306,12 @@ public class ECUtils
                 }
             }
 
-            // The static IPAddress value is multi-string, so it reads as string[]; only its first
-            // entry is used.
-            if ((!fIsDHCP) && interfaceKey.GetValue("IPAddress") != null && ((string[])interfaceKey.GetValue("IPAddress"))[0].CompareTo("0.0.0.0") != 0 )
+            // The static IPAddress value is multi-string, read as string[], or a single string; only
+            // its first entry is used, and an empty list has none.
+            string[] astrIPAddress = interfaceKey.GetValue("IPAddress", new string[0]) as string[] ?? new string[] { interfaceKey.GetValue("IPAddress").ToString() };
+            if ((!fIsDHCP) && astrIPAddress.Length > 0 && astrIPAddress[0].CompareTo("0.0.0.0") != 0 )
             {
-                string strCurVal = ((string[])interfaceKey.GetValue("IPAddress"))[0];
+                string strCurVal = astrIPAddress[0];
                 ECUtils.LogWrite("Found one of your Local IP addresses: " + strCurVal + " ...\n");  
                 ifaceCounter++;
                 if( 1 == ifaceCounter) { strLocalIPAddress = strCurVal; }

@@ -554,8 +554,11 @@ namespace CalriNo.LECSession{
 					return true;
 				}
 
-				int iReadCount = tcpEventStream.Read(tcpPacket, 0, tcpPacket.Length);
-				Logging.Instance.Log(4, "LECEvent.ExecuteWorkThread() - Read {0} bytes.", tcpPacket.Length);
+				// The header may also arrive in parts, so it is read until all of it is in.
+				int iReadCount = 0, iHeaderCount = 0;
+				while(iHeaderCount < tcpPacket.Length && (iReadCount = tcpEventStream.Read(tcpPacket, iHeaderCount, tcpPacket.Length - iHeaderCount)) > 0)
+					iHeaderCount += iReadCount;
+				Logging.Instance.Log(4, "LECEvent.ExecuteWorkThread() - Read {0} bytes.", iHeaderCount);
 
 				TransmitPacket aEventPacket = new TransmitPacket(tcpPacket);
 				if(aEventPacket.Opcode < 0)

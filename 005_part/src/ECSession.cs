@@ -140,6 +140,7 @@ public class ECSession
                 {
                     StreamReader myStreamReader = new StreamReader(@".\D2_012_rotated.xml");
                     strData = myStreamReader.ReadToEnd();
+                    myStreamReader.Close();
                     err = cS.sendStreamData(strData, LEC_TIMEOUT);
                     ECUtils.DisplayErr(err, "cS.sendStreamData", "CorrectionData", "", strData);
                 }

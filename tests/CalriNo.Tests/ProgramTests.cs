@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Microsoft.Win32;
 using Xunit;
 
 // The program's own parts that need no dialog: P1 local address, P2 finding the controller,
@@ -14,6 +15,22 @@ public class ProgramTests
         string strAddress;
         ECUtils.GetLocalIPAddress(out strAddress);
         Assert.Equal("127.0.0.1", strAddress);
+
+        // The static address as a single string, then as an empty list.
+        RegistryKey oKey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\Tcpip\Parameters\Interfaces\{5e1a2c9b-0d3f-4a7e-9b61-2f8c4d7a1e03}", true);
+        try
+        {
+            oKey.SetValue("IPAddress", "127.0.0.1");
+            ECUtils.GetLocalIPAddress(out strAddress);
+            Assert.Equal("127.0.0.1", strAddress);
+            oKey.SetValue("IPAddress", new string[0]);
+            ECUtils.GetLocalIPAddress(out strAddress);
+            Assert.Equal("0.0.0.0", strAddress);
+        }
+        finally
+        {
+            oKey.SetValue("IPAddress", new string[] { "127.0.0.1" });
+        }
     }
 
     [Fact]
@@ -73,6 +90,8 @@ public class ProgramTests
         Assert.Equal("B", strOut);
         ECUtils.ReadFromXML(strList, 2, "LEC", "name", out strOut);
         Assert.Equal("", strOut);
+        ECUtils.ReadFromXML("<R><A>1</A><A>2</A></R>", 1, "A", null, out strOut);
+        Assert.Equal("2", strOut);
 
         string strXml = "<R><P><E a='1'>one</E></P><Q><E a='2'>two</E></Q></R>";
         ECUtils.ReadFromXML(strXml, 0, "E", null, out strOut);

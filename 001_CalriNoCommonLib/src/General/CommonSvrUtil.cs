@@ -105,6 +105,7 @@ namespace CalriNo.CommonLib.General
 						pstrInstallFolder = InstallInfoKey.GetValue("InstallFolder");
 						if( pstrInstallFolder != null )
 							CommonSvrUtil.m_strFlashPath = pstrInstallFolder.ToString();
+						InstallInfoKey.Close();
 					}
 				}
 

@@ -144,9 +144,9 @@ namespace CalriNo.CommonLib.Protocol
 					switch( pxmlRead.Name)
 					{
 						case "Data":
-							if( pxmlRead.GetAttribute("type").CompareTo( Type) != 0)
+							if( String.Compare( pxmlRead.GetAttribute("type"), Type) != 0)
 								throw new FormatException( 
-									"Parsing " + pxmlRead.GetAttribute("type").ToString() + 
+									"Parsing " + pxmlRead.GetAttribute("type") + 
 									" when expecting " + Type );
 							break;
 
@@ -220,7 +220,7 @@ namespace CalriNo.CommonLib.Protocol
 
 		/// <summary>
 		/// Writes the table into pbyteBuf in chunks and can resume. Records before piIndexOpcode
-		/// are skipped, and when the buffer is full piIndexOpcode is left at the last record
+		/// are skipped, and when the buffer is full piIndexOpcode is left at the first record not
 		/// written so the next call carries on. There are 1 + 4225*3 = 12676 slots, and slot 0 is a
 		/// placeholder that writes no bytes.
 		/// </summary>
@@ -258,7 +258,7 @@ namespace CalriNo.CommonLib.Protocol
 							// index, and a 4-byte value.
 							if( (piBufSize + 10) > pbyteBuf.Length)
 							{
-								piIndexOpcode = piCurIndexOpcode - 1;
+								piIndexOpcode = piCurIndexOpcode;
 								return;
 							}
 							pbyteOpcode = BitConverter.GetBytes( 0x5111);

@@ -516,9 +516,9 @@ namespace CalriNo.CommonLib.Protocol
 				{
 					// Check for correct TYPE attribute.  If invalid, we
 					// throw a FormatException.
-					if( pxmlRead.GetAttribute("type").CompareTo( Type) != 0)
+					if( String.Compare( pxmlRead.GetAttribute("type"), Type) != 0)
 						throw new FormatException( 
-							"Parsing " + pxmlRead.GetAttribute("type").ToString() + 
+							"Parsing " + pxmlRead.GetAttribute("type") + 
 							" when expecting " + Type );
 				}
 				
