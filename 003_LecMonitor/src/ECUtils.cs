@@ -308,7 +308,8 @@ public class ECUtils
 
             // The static IPAddress value is multi-string, read as string[], or a single string; only
             // its first entry is used, and an empty list has none.
-            string[] astrIPAddress = interfaceKey.GetValue("IPAddress", new string[0]) as string[] ?? new string[] { interfaceKey.GetValue("IPAddress").ToString() };
+            object oIPAddress = interfaceKey.GetValue("IPAddress", new string[0]);
+            string[] astrIPAddress = oIPAddress as string[] ?? new string[] { oIPAddress.ToString() };
             if ((!fIsDHCP) && astrIPAddress.Length > 0 && astrIPAddress[0].CompareTo("0.0.0.0") != 0 )
             {
                 string strCurVal = astrIPAddress[0];

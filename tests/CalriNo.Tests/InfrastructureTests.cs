@@ -76,6 +76,13 @@ public class InfrastructureTests
         protected override bool TerminateWorkThread() { Terminations++; return true; }
     }
 
+    static bool EndsInTime(ThreadStart poCall)
+    {
+        Thread oCaller = new Thread(poCall);
+        oCaller.Start();
+        return oCaller.Join(5000);
+    }
+
     [Fact]
     public void ThreadStartsWorksAndStops()
     {
@@ -103,9 +110,7 @@ public class InfrastructureTests
         CountingThread oThrowing = new CountingThread();
         oThrowing.ThrowInit = true;
         bool bStarted = true;
-        Thread oStart = new Thread(() => bStarted = oThrowing.StartThread());
-        oStart.Start();
-        Assert.True(oStart.Join(5000));
+        Assert.True(EndsInTime(() => bStarted = oThrowing.StartThread()));
         Assert.False(bStarted);
 
         CountingThread oEnding = new CountingThread();
@@ -117,9 +122,7 @@ public class InfrastructureTests
         Assert.Equal(3, oEnding.Work);
         Assert.Equal(1, oEnding.Terminations);
         // Stopping a worker that has already ended returns at once.
-        Thread oStop = new Thread(() => oEnding.StopThread());
-        oStop.Start();
-        Assert.True(oStop.Join(5000));
+        Assert.True(EndsInTime(() => oEnding.StopThread()));
     }
 
     [Fact]

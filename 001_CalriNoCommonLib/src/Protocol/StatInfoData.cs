@@ -121,7 +121,7 @@ namespace CalriNo.CommonLib.Protocol
             // constructor reads it: 2 bytes for 1, 4 bytes for 2 or a tag without a revision
             // number, and none for any other revision.
             int iRev;
-            if (!int.TryParse(StreamVersion.TrimEnd(new char[1]).Substring(StreamVersion.IndexOf('=') + 1), out iRev))
+            if (!int.TryParse(StreamVersion.Substring(StreamVersion.IndexOf('=') + 1), out iRev))
                 iRev = 2;
             byte[]
                 bXPositionAck               = System.BitConverter.GetBytes(XPositionAck), 
