@@ -26,8 +26,8 @@ namespace CalriNo.CommonLib.Extension
         /// <param name="hiveKey">Registry Hive Key</param>
         /// <param name="strSubKey">Sub Registry Key</param>
         /// <param name="strValue">Name of entry</param>
-        /// <param name="nnData">binary data</param>
-        public void SetBinaryValue(RegistryKey hiveKey, string strSubKey, string strValue, Byte[] nnData)
+        /// <param name="abData">binary data</param>
+        public void SetBinaryValue(RegistryKey hiveKey, string strSubKey, string strValue, Byte[] abData)
         {
             // No error is thrown out of this method. A failure leaves its message in strRegError,
             // which is reset to null only after a successful write.
@@ -50,7 +50,7 @@ namespace CalriNo.CommonLib.Extension
                 }
 
                 // Write Value
-                oSubKey.SetValue(strValue, nnData);
+                oSubKey.SetValue(strValue, abData);
                 oSubKey.Close();
 
                 // Nulled after closing so the catch block cannot close the same key a second time.

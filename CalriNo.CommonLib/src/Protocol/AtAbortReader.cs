@@ -18,7 +18,7 @@ namespace CalriNo.CommonLib.Protocol
 		/// <summary>
 		/// The identifier used when communicating this object on the socket.
 		/// </summary>
-		public static readonly int ID = 1111;
+		public static readonly int ID = (int)PriorityIDs.Abort;
 
 		#endregion
 

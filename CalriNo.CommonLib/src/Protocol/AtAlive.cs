@@ -5,7 +5,7 @@ namespace CalriNo.CommonLib.Protocol
 {
   public class AtAliveReader
   {
-    public static readonly int ID = 1112;
+    public static readonly int ID = (int)PriorityIDs.Alive;
 
     private bool m_bEnable;
     private uint m_uiRetryTime;

@@ -91,12 +91,12 @@ namespace CalriNo.CommonLib.Protocol
 			// machine byte order.
 			byte[] bytes0 = BitConverter.GetBytes((Int32)Config);
 
-			int iTotalSize = 4 + bytes0.Length; // [check List 4] - Msg Header;
+			int iTotalSize = 4 + bytes0.Length; // Msg Header
 			byte[] bytes = new byte[iTotalSize];
 			int i = 0;
 
 			Array.Copy(BitConverter.GetBytes(AtInterlocksReader.ID), 0, bytes, i, 4);
-			i += 4; // [check List 4]
+			i += 4;
 
 			Array.Copy(bytes0, 0, bytes, i, bytes0.Length);
 			i += bytes0.Length;

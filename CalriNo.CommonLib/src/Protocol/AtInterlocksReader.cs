@@ -29,7 +29,7 @@ namespace CalriNo.CommonLib.Protocol
         #region methods
         static AtInterlocksReader()
         {
-            ID = 0x045F;
+            ID = (int)PriorityIDs.Interlocks;
         }
 
         public AtInterlocksReader() { }

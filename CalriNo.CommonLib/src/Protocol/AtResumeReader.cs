@@ -6,7 +6,7 @@ using CalriNo.CommonLib.Extension;
 
 namespace CalriNo.CommonLib.Protocol {
 	public class AtResumeReader {
-		public static readonly int ID = 1117;
+		public static readonly int ID = (int)PriorityIDs.Resume;
 
 		public AtResumeReader() {
 		}

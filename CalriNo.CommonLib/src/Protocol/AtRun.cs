@@ -12,7 +12,7 @@ namespace CalriNo.CommonLib.Protocol
     /// </summary>
     public class AtRun
     {
-        public static readonly int ID = 0x045A;
+        public static readonly int ID = (int)PriorityIDs.Run;
 
         private bool m_bRemoveAfterRun;
         private int m_iRepeatCount;

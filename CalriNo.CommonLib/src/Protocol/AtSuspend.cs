@@ -81,12 +81,12 @@ namespace CalriNo.CommonLib.Protocol
         public byte[] ToBytes()
         {
             // The message carries no payload, so only the header is sent.
-            int iTotalSize = 4; // [check List 4] - Msg Header;
+            int iTotalSize = 4; // Msg Header
             byte[] bytes = new byte[iTotalSize];
             int i = 0;
 
             Array.Copy(BitConverter.GetBytes(AtSuspendReader.ID), 0, bytes, i, 4);
-            i += 4; // [check List 4]
+            i += 4;
 
             return bytes;
         }

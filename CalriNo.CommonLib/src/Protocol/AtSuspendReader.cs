@@ -14,6 +14,6 @@ namespace CalriNo.CommonLib.Protocol
         /// <summary>
         /// Fixed message identifier; receivers match on this value, so it must not change.
         /// </summary>
-        public static readonly int ID = 0x45C;
+        public static readonly int ID = (int)PriorityIDs.Suspend;
     }
 }

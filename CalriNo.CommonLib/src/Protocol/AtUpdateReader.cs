@@ -19,7 +19,7 @@ namespace CalriNo.CommonLib.Protocol {
 
 #region Variables
 
-		public static readonly int ID = 1115;
+		public static readonly int ID = (int)PriorityIDs.Update;
 
 		protected ArrayList m_lstFilenames = new ArrayList();
 		protected string m_strAdditionalInfo = "";

@@ -710,7 +710,7 @@ namespace CalriNo.CommonLib.Protocol
 		/// <summary>
 		/// Written as the first 4 bytes of the packet so the receiver can tell which message it is.
 		/// </summary>
-		public static readonly int ID = 1113;
+		public static readonly int ID = (int)PriorityIDs.Adjust;
 
 		public AtAdjust()
 		{

@@ -95,7 +95,7 @@ namespace CalriNo.CommonLib.Protocol
 
             // The correction table is always read as 256 four-byte entries. The table must already
             // have 256 indexable slots before this runs.
-            for (nLoop = 0; nLoop < 256; ++nLoop)
+            for (nLoop = 0; nLoop < LaserConfigData.MAXCORRTABLE; ++nLoop)
             {
                 this.CorrTable[nLoop] = BitConverter.ToInt32(pbPacketStream, nIndex);               nIndex += 4;
             }

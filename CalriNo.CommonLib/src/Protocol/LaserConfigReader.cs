@@ -111,16 +111,16 @@ namespace CalriNo.CommonLib.Protocol
             m_iFpsPosition = 30;
             m_iLaserPowerDelay = 500;
             m_iTickleWidth = 1;
-            m_fTickleFrequency = (float)5;
+            m_fTickleFrequency = 5;
             m_iTickleWidth2 = 1;
-            m_fTickleFrequency2 = (float)5;
+            m_fTickleFrequency2 = 5;
             m_iMaxDutyCycle = 100;
             m_iLaserType = 1;
             m_lstCorrTable = new ArrayList();
-            m_fMinFrequency = (float)0.020;
-            m_fMaxFrequency = (float)250;
-            m_fMaxWatts = (float)70;
-            m_fMaxVolts = (float)10;
+            m_fMinFrequency = 0.020f;
+            m_fMaxFrequency = 250;
+            m_fMaxWatts = 70;
+            m_fMaxVolts = 10;
             ASCIIEncoding aEncode = new ASCIIEncoding();
             UnicodeEncoding uEncode = new UnicodeEncoding();
             // The name is held as UTF-16 bytes, while the line end, delimiter and interlock fields
@@ -1217,7 +1217,7 @@ namespace CalriNo.CommonLib.Protocol
                                 // every parse, so a file with fewer entries leaves a shorter table
                                 // rather than a partly filled one. A value that is not an integer
                                 // throws FormatException and stops the parse.
-                                int i = CorrTable.Add(Convert.ToInt32(pxmlRead.Value));
+                                CorrTable.Add(Convert.ToInt32(pxmlRead.Value));
                                 continue;
                             }
                             case 101:
@@ -1269,7 +1269,7 @@ namespace CalriNo.CommonLib.Protocol
                                 // Each command string is stored as its ASCII bytes, appended in
                                 // document order, and the list order is the order the strings
                                 // appear in the file.
-                                int i = InitStrings.Add(new ASCIIEncoding().GetBytes(pxmlRead.Value));
+                                InitStrings.Add(new ASCIIEncoding().GetBytes(pxmlRead.Value));
                                 continue;
                             }
                             case 111:
@@ -1277,7 +1277,7 @@ namespace CalriNo.CommonLib.Protocol
                                 bRead = pxmlRead.Read();
                                 if (pxmlRead.NodeType != XmlNodeType.Text)
                                     continue;
-                                int i = DeinitStrings.Add(new ASCIIEncoding().GetBytes(pxmlRead.Value));
+                                DeinitStrings.Add(new ASCIIEncoding().GetBytes(pxmlRead.Value));
                                 continue;
                             }
                             case 113:
@@ -1311,9 +1311,9 @@ namespace CalriNo.CommonLib.Protocol
             // supplies its own entries. Example: before any parse, CorrTable[100] is 100.
             if (CorrTable.Count == 0)
             {
-                for (int i = 0; i < 256; i++)
+                for (int i = 0; i < LaserConfigData.MAXCORRTABLE; i++)
                 {
-                    int j = CorrTable.Add(i);
+                    CorrTable.Add(i);
                 }
             }
             // One shared single-byte array fills every default slot of both lists, so all
@@ -1325,16 +1325,16 @@ namespace CalriNo.CommonLib.Protocol
             // they hold only the strings found in the file.
             if (InitStrings.Count == 0)
             {
-                for (int i = 0; i < 20; i++)
+                for (int i = 0; i < LaserConfigData.MAXINITSTRINGS; i++)
                 {
-                    int j = InitStrings.Add(empty);
+                    InitStrings.Add(empty);
                 }
             }
             if (DeinitStrings.Count == 0)
             {
-                for (int i = 0; i < 10; i++)
+                for (int i = 0; i < LaserConfigData.MAXDEINITSTRINGS; i++)
                 {
-                    int j = DeinitStrings.Add(empty);
+                    DeinitStrings.Add(empty);
                 }
             }
         }

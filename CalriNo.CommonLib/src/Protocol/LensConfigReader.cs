@@ -299,64 +299,64 @@ namespace CalriNo.CommonLib.Protocol
             if (this.GetType() != obj.GetType())
                 return false;
 
-            LensConfigReader laser = (LensConfigReader)obj;
+            LensConfigReader lens = (LensConfigReader)obj;
 
-            if (Table1Rotation != laser.Table1Rotation)
+            if (Table1Rotation != lens.Table1Rotation)
                 return false;
 
-            if (Table2Rotation != laser.Table2Rotation)
+            if (Table2Rotation != lens.Table2Rotation)
                 return false;
 
-            if (Aperture != laser.Aperture)
+            if (Aperture != lens.Aperture)
                 return false;
 
-            if (ZMode != laser.ZMode)
+            if (ZMode != lens.ZMode)
                 return false;
 
-            if (CalibrateFlag != laser.CalibrateFlag)
+            if (CalibrateFlag != lens.CalibrateFlag)
                 return false;
 
-            if (Table1XGain != laser.Table1XGain)
+            if (Table1XGain != lens.Table1XGain)
                 return false;
 
-            if (Table1XOffset != laser.Table1XOffset)
+            if (Table1XOffset != lens.Table1XOffset)
                 return false;
 
-            if (Table1YGain != laser.Table1YGain)
+            if (Table1YGain != lens.Table1YGain)
                 return false;
 
-            if (Table1YOffset != laser.Table1YOffset)
+            if (Table1YOffset != lens.Table1YOffset)
                 return false;
 
-            if (FocalLength != laser.FocalLength)
+            if (FocalLength != lens.FocalLength)
                 return false;
 
-            if (KFactor != laser.KFactor)
+            if (KFactor != lens.KFactor)
                 return false;
 
             // LensName is compared after its Unicode-to-ASCII round trip, so names differing only
             // in non-ASCII characters can compare equal.
-            if (LensName.CompareTo(laser.LensName) != 0)
+            if (LensName.CompareTo(lens.LensName) != 0)
                 return false;
 
-            if (Table2XGain != laser.Table2XGain)
+            if (Table2XGain != lens.Table2XGain)
                 return false;
 
-            if (Table2XOffset != laser.Table2XOffset)
+            if (Table2XOffset != lens.Table2XOffset)
                 return false;
 
-            if (Table2YGain != laser.Table2YGain)
+            if (Table2YGain != lens.Table2YGain)
                 return false;
 
-            if (Table2YOffset != laser.Table2YOffset)
+            if (Table2YOffset != lens.Table2YOffset)
                 return false;
 
             // ServerName comes from the base class; a null ServerName on this instance throws
             // here.
-            if (ServerName.CompareTo(laser.ServerName) != 0)
+            if (ServerName.CompareTo(lens.ServerName) != 0)
                 return false;
 
-            if (ZKFactor != laser.ZKFactor)
+            if (ZKFactor != lens.ZKFactor)
                 return false;
 
             return true;
@@ -374,21 +374,21 @@ namespace CalriNo.CommonLib.Protocol
             if (this.GetType() != obj.GetType())
                 return false;
 
-            LensConfigReader laser = (LensConfigReader)obj;
+            LensConfigReader lens = (LensConfigReader)obj;
 
-            if (Table1Rotation != laser.Table1Rotation)
+            if (Table1Rotation != lens.Table1Rotation)
                 return false;
 
-            if (Table1XGain != laser.Table1XGain)
+            if (Table1XGain != lens.Table1XGain)
                 return false;
 
-            if (Table1XOffset != laser.Table1XOffset)
+            if (Table1XOffset != lens.Table1XOffset)
                 return false;
 
-            if (Table1YGain != laser.Table1YGain)
+            if (Table1YGain != lens.Table1YGain)
                 return false;
 
-            if (Table1YOffset != laser.Table1YOffset)
+            if (Table1YOffset != lens.Table1YOffset)
                 return false;
 
             return true;
@@ -405,21 +405,21 @@ namespace CalriNo.CommonLib.Protocol
             if (this.GetType() != obj.GetType())
                 return false;
 
-            LensConfigReader laser = (LensConfigReader)obj;
+            LensConfigReader lens = (LensConfigReader)obj;
 
-            if (Table2Rotation != laser.Table2Rotation)
+            if (Table2Rotation != lens.Table2Rotation)
                 return false;
 
-            if (Table2XGain != laser.Table2XGain)
+            if (Table2XGain != lens.Table2XGain)
                 return false;
 
-            if (Table2XOffset != laser.Table2XOffset)
+            if (Table2XOffset != lens.Table2XOffset)
                 return false;
 
-            if (Table2YGain != laser.Table2YGain)
+            if (Table2YGain != lens.Table2YGain)
                 return false;
 
-            if (Table2YOffset != laser.Table2YOffset)
+            if (Table2YOffset != lens.Table2YOffset)
                 return false;
 
             return true;

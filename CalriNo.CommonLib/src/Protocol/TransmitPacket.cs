@@ -98,7 +98,7 @@ namespace CalriNo.CommonLib.Protocol
 
         private void Initialize()
         {
-            this.m_uiProtocolVersion = (uint)1;
+            this.m_uiProtocolVersion = 1;
             this.m_uiOpcode = 0;
             this.m_uiDataSize = 0;
             this.m_ipAddress = null;

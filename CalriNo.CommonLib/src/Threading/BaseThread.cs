@@ -107,25 +107,23 @@ namespace CalriNo.CommonLib.Threading
             #region try
             try
             {
-                bool bIsRunning = IsThreadRunning;
-                if( bIsRunning)
-                    return bIsRunning;
+                if( IsThreadRunning)
+                    return true;
 
                 // The event must be reset before queuing, or a signal left over from an earlier
                 // run would release the wait at once.
-                bool b = mainNotifyEvent.Reset();
+                mainNotifyEvent.Reset();
                 Logging.Instance.Log(this.ToString() + ".BaseThread.StartThread() - mainNotifyEvent reset.");
                 if (ThreadPool.QueueUserWorkItem(new WaitCallback(WorkThread)))                
                 {
                     //wait for the worker thread to complete initialization
-                    b = mainNotifyEvent.WaitOne();
+                    mainNotifyEvent.WaitOne();
                     Logging.Instance.Log(this.ToString() + ".BaseThread.StartThread() - mainNotifyEvent detected.");
                 }
                 else
                 {
                     return false;
                 }
-                bIsRunning = IsThreadRunning;
             }
             catch( Exception exp )
             {
@@ -148,13 +146,13 @@ namespace CalriNo.CommonLib.Threading
                 if (!IsThreadRunning)
                     return true;
                 int ihandle = this.mainNotifyEvent.Handle.ToInt32();
-                bool b = mainNotifyEvent.Reset();
+                mainNotifyEvent.Reset();
                 Logging.Instance.Log(this.ToString() + ".BaseThread.StopThread() - mainNotifyEvent reset.");
                 InterruptWorkThread(true);
                 // Wakes the worker's timed wait at once, so it sees the stop request without
                 // waiting up to ChildTerminateWait.
-                b = childNotifyEvent.Set();
-                b = mainNotifyEvent.WaitOne();
+                childNotifyEvent.Set();
+                mainNotifyEvent.WaitOne();
                 Logging.Instance.Log(this.ToString() + ".BaseThread.StopThread() - mainNotifyEvent detected.");
 
             }
@@ -201,7 +199,7 @@ namespace CalriNo.CommonLib.Threading
                 // its handle is valid.
                 if (this.mainNotifyEvent.Handle.ToInt32() != -1)
                 {
-                    bool b = mainNotifyEvent.Set();
+                    mainNotifyEvent.Set();
                     Logging.Instance.Log(this.ToString() + ".BaseThread.StartThread() - mainNotifyEvent sent.");
                 }
                 return;    
@@ -210,7 +208,7 @@ namespace CalriNo.CommonLib.Threading
             {
                 if (this.mainNotifyEvent.Handle.ToInt32() != -1)
                 {
-                    bool b = mainNotifyEvent.Set();
+                    mainNotifyEvent.Set();
                     Logging.Instance.Log(this.ToString() + ".BaseThread.StartThread() - mainNotifyEvent sent.");
                 }
                 // Cleared after initialization so that a Shutdown flag left from an earlier run
@@ -234,7 +232,7 @@ namespace CalriNo.CommonLib.Threading
 
                 Logging.Instance.Log(this.ToString() + ".BaseThread.WorkThread() - Connection shutdown begin.");
 
-                bool bRelease = TerminateWorkThread();
+                TerminateWorkThread();
                 Logging.Instance.Log(this.ToString() + ".BaseThread.WorkThread() - Terminate worker thread called.");
             }
             catch (Exception exp)
@@ -257,7 +255,7 @@ namespace CalriNo.CommonLib.Threading
                     {
 
                         int ihandle = this.mainNotifyEvent.Handle.ToInt32();
-                        bool bsignal = mainNotifyEvent.Set();
+                        mainNotifyEvent.Set();
                         Logging.Instance.Log(this.ToString() + ".BaseThread.WorkThread() - mainNotifyEvent sent.");
                     }
                     IsThreadRunning = false;
