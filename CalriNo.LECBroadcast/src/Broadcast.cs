@@ -127,7 +127,6 @@ namespace CalriNo.LECBroadcast
 				}
 
 				// Create broadcast receiver for this client
-				IPAddress localIPAddress = IPAddress.Parse(multicastAddress);
 				LECReceiveThread oUDPNewRec = new LECReceiveThread(IPAddress.Parse(multicastAddress), IPAddress.Parse(localAddress), localPortNumber);
 				oUDPNewRec.OnAdvertiseEvent += new AdvertiseEventHandler(oUDPNewRec_OnAdvertiseEvent);
 				
@@ -137,7 +136,7 @@ namespace CalriNo.LECBroadcast
 					// Store broadcast record for client
 					lock(broadcastRecords.SyncRoot)
 					{
-						int nIndex = broadcastRecords.Add(oUDPNewRec, piClientId);
+						broadcastRecords.Add(oUDPNewRec, piClientId);
 					}
 				}
 				else {
@@ -439,52 +438,52 @@ namespace CalriNo.LECBroadcast
 						IPAddress ipAddress = IPAddress.Parse ("0.0.0.0");
 						// Starts at the Lost code, so a state without a case below, such as Null,
 						// keeps code 128.
-						uint stateCode = 128;
+						uint stateCode = SysInfoData.State_NotAvailable;
 
 						// Calc connection state code
 						switch (penumState)
 						{
 							case ConnectionType.Connected:
 							{
-								stateCode = 1;
+								stateCode = SysInfoData.State_ClientTCP;
 								ipAddress = IPAddressEx.CurrentAddress;
 							}
 								break;
 
 							case ConnectionType.ConnectedBusy:
 							{
-								stateCode = 64;
+								stateCode = SysInfoData.State_WaitingTCP;
 								ipAddress = IPAddressEx.CurrentAddress;
 							}
 								break;
 
 							case ConnectionType.Disconnected:
 							{
-								stateCode = 0;
+								stateCode = SysInfoData.State_Available;
 							}
 								break;
 
 							case ConnectionType.DisconnectedBusy:
 							{
-								stateCode = 16;
+								stateCode = SysInfoData.State_Waiting;
 							}
 								break;
 
 							case ConnectionType.Lost:
 							{
-								stateCode = 128;
+								stateCode = SysInfoData.State_NotAvailable;
 							}
 								break;
 
 							case ConnectionType.NotFound:
 							{
-								stateCode = 512;
+								stateCode = SysInfoData.State_NotFound;
 							}
 								break;
 						}
                         
 						// Get previous RF server data
-						int nDataIndex = oReceiveThread.GetLocData(pstrFriendlyName, 1, out oRecData);
+						int nDataIndex = oReceiveThread.GetLocData(pstrFriendlyName, (int)BroadcastType.SYSTEM_INFO, out oRecData);
 						
 						// With no existing record a new SysInfo entry is added without an address,
 						// whatever the persist flag, so it is listed as a local entry.
@@ -596,12 +595,12 @@ namespace CalriNo.LECBroadcast
 
 		#region Constants
 
-		public static readonly uint AdvertiseAddSysInfo = (uint)(0x00000000);
-		public static readonly uint AdvertiseAddStatInfo = (uint)(0x00000001);
-		public static readonly uint AdvertiseUpdateSysInfo = (uint)(0x00000002);
-		public static readonly uint AdvertiseDeleteSysInfo = (uint)(0x00000003);
-		public static readonly uint AdvertiseUpdateStatInfo = (uint)(0x00000004);
-		public static readonly uint AdvertiseDeleteStatInfo = (uint)(0x00000005);
+		public static readonly uint AdvertiseAddSysInfo = 0x00000000;
+		public static readonly uint AdvertiseAddStatInfo = 0x00000001;
+		public static readonly uint AdvertiseUpdateSysInfo = 0x00000002;
+		public static readonly uint AdvertiseDeleteSysInfo = 0x00000003;
+		public static readonly uint AdvertiseUpdateStatInfo = 0x00000004;
+		public static readonly uint AdvertiseDeleteStatInfo = 0x00000005;
         /// <summary>
         /// Passed to each new DeviceBroadcastPacket as its expiration time.
         /// </summary>
@@ -635,12 +634,12 @@ namespace CalriNo.LECBroadcast
 				while (Shutdown == false) {
 
 					// Receive broadcast
-					bool b = m_oReceiveEvent.Reset();
+					m_oReceiveEvent.Reset();
 					m_bReceived = null;
 					Thread threadReceive = new Thread(new ThreadStart(this.ReceiveProc));
 					threadReceive.IsBackground = true;
 					threadReceive.Start();
-					bool c = m_oReceiveEvent.WaitOne();
+					m_oReceiveEvent.WaitOne();
 						
 					// Check exit condition
 					if (Shutdown == true) {
@@ -655,16 +654,16 @@ namespace CalriNo.LECBroadcast
 					}
 
 					// Check data id
-					byte[] piData = new byte[4];
+					byte[] abDataId = new byte[4];
 					// Packets shorter than the four-byte "LECs" tag, or with any other tag, are
 					// ignored.
-					if (m_bReceived.Length < piData.Length) {
+					if (m_bReceived.Length < abDataId.Length) {
 
 						continue;
 					}
-					Array.Copy(m_bReceived, piData, piData.Length);
+					Array.Copy(m_bReceived, abDataId, abDataId.Length);
 
-					if ("LECs".CompareTo(Encoding.ASCII.GetString(piData)) != 0) {
+					if ("LECs".CompareTo(Encoding.ASCII.GetString(abDataId)) != 0) {
 
 						continue;
 					}
@@ -679,11 +678,11 @@ namespace CalriNo.LECBroadcast
 					uint opcode = newPacket.Opcode;
 					// Only opcodes 1 (SysInfo) and 7 (StatInfo) are stored; other opcodes are
 					// dropped.
-					if (opcode == 1) {
+					if (opcode == SysInfoData.Opcode) {
 
 						recPackage = new SysInfoData(newPacket.Data);
 					}
-					else if (opcode == 7) {
+					else if (opcode == StatInfoData.Opcode) {
 
 						recPackage = new StatInfoData(newPacket.Data);
 					}
@@ -723,7 +722,7 @@ namespace CalriNo.LECBroadcast
 				
 			finally {
 
-				bool b = m_oReceiveEvent.Set();
+				m_oReceiveEvent.Set();
 			}
 		}
 
@@ -767,7 +766,7 @@ namespace CalriNo.LECBroadcast
 			if (pbAbort == true) {
 
 				Shutdown = true;
-				bool b = m_oReceiveEvent.Set();
+				m_oReceiveEvent.Set();
 			}
 
 			// Pass through inherited routine
@@ -843,22 +842,22 @@ namespace CalriNo.LECBroadcast
 					if (newDataPackage is SysInfoData) {
 
 						// Compare SysInfo data packets
-						byte[] piO = ((SysInfoData)oAdPacket.ServerData).ToBytes();
-						byte[] piN = ((SysInfoData)newDataPackage).ToBytes();
+						byte[] abOld = ((SysInfoData)oAdPacket.ServerData).ToBytes();
+						byte[] abNew = ((SysInfoData)newDataPackage).ToBytes();
 						
 						// Change is judged on the serialized bytes, so an update event is raised
 						// only when the packet content differs, not on every repeated
 						// advertisement.
-						bChangedRecord = !ArrayEx.CompareTo(piO, piN);
+						bChangedRecord = !ArrayEx.CompareTo(abOld, abNew);
 
 					}
 					else {
 
 						// Compare StatInfo data packets
-						byte[] piO = ((StatInfoData)oAdPacket.ServerData).ToBytes();
-						byte[] piN = ((StatInfoData)newDataPackage).ToBytes();
+						byte[] abOld = ((StatInfoData)oAdPacket.ServerData).ToBytes();
+						byte[] abNew = ((StatInfoData)newDataPackage).ToBytes();
 						
-						bChangedRecord = !ArrayEx.CompareTo(piO, piN);
+						bChangedRecord = !ArrayEx.CompareTo(abOld, abNew);
 
 					}
 
@@ -918,7 +917,7 @@ namespace CalriNo.LECBroadcast
 			newAdPacket.OnAdvertiseEvent += new AdvertiseEventHandler(OnAdvertiseEvent);
 
 			// Save packet in list
-			int nResult = BroadcastPacketList.Instance.Add(newAdPacket);
+			BroadcastPacketList.Instance.Add(newAdPacket);
 
 			// Check if SysInfo or StatInfo
 			if (newDataPackage is SysInfoData) {
@@ -1058,14 +1057,12 @@ namespace CalriNo.LECBroadcast
             switch (piData)
             {
                 //SysInfo
-                case 1:
-                    SysInfoData oSys = new SysInfoData();
-                    oDataType = oSys.GetType();
+                case (int)BroadcastType.SYSTEM_INFO:
+                    oDataType = typeof(SysInfoData);
                     break;
                 //StatInfo
-                case 7:
-                    StatInfoData oStat = new StatInfoData();
-                    oDataType = oStat.GetType();
+                case (int)BroadcastType.SYSTEM_STATUS:
+                    oDataType = typeof(StatInfoData);
                     break;
             }
 
@@ -1172,7 +1169,7 @@ namespace CalriNo.LECBroadcast
             }
 
             //Only sysinfo data holds client data
-            if (piData != 1)
+            if (piData != (int)BroadcastType.SYSTEM_INFO)
             {
                 return nDevice;
             }
@@ -1186,7 +1183,7 @@ namespace CalriNo.LECBroadcast
 
             // Codes 1 and 64 are the connected states and report this machine's current address;
             // all others report 0.0.0.0.
-            if (nState == 1 || nState == 64)
+            if (nState == SysInfoData.State_ClientTCP || nState == SysInfoData.State_WaitingTCP)
             {
                 oIPAddress = IPAddressEx.CurrentAddress;
             }
@@ -1238,7 +1235,7 @@ namespace CalriNo.LECBroadcast
                             strIPList += " " + strName;
                         }
 
-                        int nIndex = oNewDataList.Add
+                        oNewDataList.Add
                         (
                             new BroadcastNameData
                             (

@@ -108,9 +108,9 @@ namespace CalriNo.LECBroadcast
 
           // State code 128 marks the device as unavailable, so the event fires once per silence
           // and not on every tick.
-          if (oSysInfoData.StateCode != 128u)
+          if (oSysInfoData.StateCode != SysInfoData.State_NotAvailable)
           {
-            oSysInfoData.StateCode = 128u;
+            oSysInfoData.StateCode = SysInfoData.State_NotAvailable;
 
             args = new AdvertiseEventArgs(GetDataType().ToString(),
               (ServerAddress == null) ? IPAddress.Parse("127.0.0.1") : ServerAddress,
