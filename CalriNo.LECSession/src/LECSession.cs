@@ -84,11 +84,10 @@ namespace CalriNo.LECSession{
 				throw(oEx);
 			}
 			set {
-				int iIdx;
 				if ((idx > -1) && (idx < m_lstObjects.Count))
 					m_lstObjects[idx] = value;
 				else if (idx == m_lstObjects.Count)
-					iIdx = m_lstObjects.Add(value);
+					m_lstObjects.Add(value);
 				else{
 					InvalidOperationException oEx = new InvalidOperationException("[AtJob.set_Item] Index out of range");
 					throw(oEx);
@@ -135,8 +134,8 @@ namespace CalriNo.LECSession{
 		public int Size{
 			get{
 				int iTotalSize = 0;
-				foreach(AtObject iVar in m_lstObjects){
-					iTotalSize += iVar.Size;
+				foreach(AtObject oObject in m_lstObjects){
+					iTotalSize += oObject.Size;
 				}
 				// Total stream size includes the EnableJob and JobEnded wrappers added around the
 				// objects' commands.
@@ -169,7 +168,6 @@ namespace CalriNo.LECSession{
 			string[] astrValues = null;
 			char[] szSeparators = {' '};
 			ArrayList lstValues = new ArrayList();
-			int iRetVal;
 
 			while(xmlRead.Read()){
 				if(xmlRead.NodeType == XmlNodeType.Text){
@@ -178,8 +176,8 @@ namespace CalriNo.LECSession{
 				else if((xmlRead.NodeType == XmlNodeType.EndElement) && (xmlRead.Name.ToLower().CompareTo("vertex") == 0)){
 					// Each vertex contributes exactly two entries, X then Y, taken from its
 					// comma-separated text.
-					iRetVal = lstValues.Add(astrValues[0]);
-					iRetVal = lstValues.Add(astrValues[1]);
+					lstValues.Add(astrValues[0]);
+					lstValues.Add(astrValues[1]);
 				}
 				else if((xmlRead.NodeType == XmlNodeType.EndElement) && (xmlRead.Name.ToLower().CompareTo("draw") == 0))
 					break;
@@ -194,7 +192,7 @@ namespace CalriNo.LECSession{
 				return false;
 			
 			AtCommand oDrawList = new AtCommand(oCmd, lstValues);
-			int iCnt = oObject.Add(oDrawList);
+			oObject.Add(oDrawList);
 			return true;
 		}
 
@@ -233,7 +231,7 @@ namespace CalriNo.LECSession{
 							return false;
 						}
 
-						if((int)iOpcode == (int)LECOpcodes.DrawExec){
+						if(iOpcode == LECOpcodes.DrawExec){
 							if(DrawListFromXML(iOpcode, ref xmlRead, ref oObject)){
 								// The helper already consumed up to the closing element, so skip
 								// the trailing Read to avoid losing the next sibling.
@@ -244,7 +242,7 @@ namespace CalriNo.LECSession{
 							return false;
 						}
 
-						if((int)iOpcode == (int)LECOpcodes.LaserWobbleA){
+						if(iOpcode == LECOpcodes.LaserWobbleA){
 							if(WobbleFromXML(iOpcode, ref xmlRead, ref oObject)){
 								continue;
 							}
@@ -271,7 +269,7 @@ namespace CalriNo.LECSession{
 						
 						if(astrValues == null){
 							AtCommand	oCommand = new AtCommand(iOpcode);
-							int iCnt = oObject.Add(oCommand);
+							oObject.Add(oCommand);
 							// Parameterless commands advance here because the generic path at the
 							// loop end is bypassed by continue.
 							bNext = xmlRead.Read();
@@ -286,14 +284,14 @@ namespace CalriNo.LECSession{
 							return false;
 						}
 
-						if((int)iOpcode == (int)LECOpcodes.LaserPulseTimingA){
+						if(iOpcode == LECOpcodes.LaserPulseTimingA){
 							// Remembered for WobbleFromXML, which needs this step period to scale
 							// the wobble frequency.
 							m_dMarkSpeedStepPeriod = Convert.ToDouble(astrValues[0]);
 						}
 
 						AtCommand oCmd = new AtCommand(iOpcode, astrValues);
-						int iRetVal = oObject.Add(oCmd);
+						oObject.Add(oCmd);
 					}
 				}
 				bNext = xmlRead.Read();
@@ -301,7 +299,7 @@ namespace CalriNo.LECSession{
 			
 			// All commands parsed from one document form a single object appended to the job, even
 			// when none were read.
-			int iCntObj = Add(oObject);
+			Add(oObject);
 			
 			xmlRead.Close();
 			oStrReader.Close();
@@ -319,30 +317,30 @@ namespace CalriNo.LECSession{
 				// The WaitFor pair brackets the external start enable, with flag 1 before and 0
 				// after.
 				AtCommand oWaitForCmd = new AtCommand(LECOpcodes.WaitFor, (short)0, 1);
-				int iRetVal = lstBeginJobCmds.Add(oWaitForCmd);
+				lstBeginJobCmds.Add(oWaitForCmd);
 				
 				// Trigger mode goes in the high byte and the port in the low byte; e.g. mode 3,
 				// port 2 gives 0x0302.
 				short shCtrl = (short)((short)TriggerMode * 256);
 				shCtrl += (short)ExternalPort;
 				AtCommand oPulseExtInCmd = new AtCommand(LECOpcodes.PulseExtInEnableB, shCtrl, ExternalStartTimeout, (UInt32)ExternalStartDebounce);
-				iRetVal = lstBeginJobCmds.Add(oPulseExtInCmd);
+				lstBeginJobCmds.Add(oPulseExtInCmd);
 				
 				AtCommand oWaitNotForCmd = new AtCommand(LECOpcodes.WaitFor, (short)0, 0);
-				iRetVal = lstBeginJobCmds.Add(oWaitNotForCmd);
+				lstBeginJobCmds.Add(oWaitNotForCmd);
 			}
 			
 			AtCommand	oEnableJobCmd = new AtCommand(LECOpcodes.EnableJob);
-			int iEnableJobCmd = lstBeginJobCmds.Add(oEnableJobCmd);
+			lstBeginJobCmds.Add(oEnableJobCmd);
 
 			if(EnableMOTF){
 				AtCommand oMotfCmd = new AtCommand(LECOpcodes.SetMotfEnable, (short)1);
-				int iMOTFEnableCmd = lstBeginJobCmds.Add(oMotfCmd);
+				lstBeginJobCmds.Add(oMotfCmd);
 			}
 			// Emitted even without MOTF enabled whenever a wait count is set.
 			if(MOTFWaitForCount != 0){
 				AtCommand oWaitForCnt = new AtCommand(LECOpcodes.WaitForCount, (short)0, MOTFWaitForCount);
-				int iWaitForCntCmd = lstBeginJobCmds.Add(oWaitForCnt);
+				lstBeginJobCmds.Add(oWaitForCnt);
 			}
 			return lstBeginJobCmds;
 		}
@@ -357,7 +355,7 @@ namespace CalriNo.LECSession{
 			foreach(AtCommand oCmd in plstCommands){
 				byte[] abBytes = oCmd.ToBytes();
 				iTotalSize += abBytes.Length;
-				int iCnt = lstCmdBytes.Add(abBytes);
+				lstCmdBytes.Add(abBytes);
 			}
 			
 			byte[] abTotalBytes = new byte[iTotalSize];
@@ -377,9 +375,9 @@ namespace CalriNo.LECSession{
 				lstCommands.InsertRange(lstCommands.Count, (ICollection)oObject.ToCommands());
 			
 			if(m_oFirstJumpAbs == null){
-				foreach(AtCommand iVar in lstCommands)
-					if((int)iVar.Opcode == (int)LECOpcodes.MarkAbs){
-						m_oFirstJumpAbs = iVar;
+				foreach(AtCommand oCmd in lstCommands)
+					if(oCmd.Opcode == LECOpcodes.MarkAbs){
+						m_oFirstJumpAbs = oCmd;
 						break;
 					}
 			}
@@ -395,11 +393,11 @@ namespace CalriNo.LECSession{
 				// at least six parameters.
 				AtCommand	oDisableRingSpeedCmd = new AtCommand(LECOpcodes.SetFBellRingSpeed, (short)m_oFirstJumpAbs.Parameters[0], (short)m_oFirstJumpAbs.Parameters[1],
 				                              (short)m_oFirstJumpAbs.Parameters[2], (short)m_oFirstJumpAbs.Parameters[5], (short)0);
-				int iDisableRingSpeedCmd = lstEndJobCmds.Add(oDisableRingSpeedCmd);
+				lstEndJobCmds.Add(oDisableRingSpeedCmd);
 			}
 
 			AtCommand oJobEndedCmd = new AtCommand(LECOpcodes.JobEnded);
-			int iJobEndedCmd = lstEndJobCmds.Add(oJobEndedCmd);
+			lstEndJobCmds.Add(oJobEndedCmd);
 			
 			return lstEndJobCmds;
 		}
@@ -458,7 +456,7 @@ namespace CalriNo.LECSession{
 				return false;
 
 			AtCommand oCommand = new AtCommand(oCmd, wobbleData, 257);
-			int iRetVal = oObject.Add(oCommand);
+			oObject.Add(oCommand);
 			return true;
 		}
 		
@@ -619,7 +617,7 @@ namespace CalriNo.LECSession{
 						if(evData.PayloadHigh == 0x42)
 							Logging.Instance.LogTemp(0, "EndJobEventReceived", Environment.TickCount);
 
-						OnEventNotify((UInt32)evData.PayloadHigh, (UInt32)evData.PayloadLow);
+						OnEventNotify(evData.PayloadHigh, evData.PayloadLow);
 					}
 					iOffset += EventData.ToBytesSize;
 				}

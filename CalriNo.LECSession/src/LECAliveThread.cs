@@ -89,7 +89,7 @@ namespace CalriNo.LECSession
 			int							nCounter,
 										nCount;
 			long						tick;
-			bool						nruReturn = false;
+			bool						bReturn = false;
 
 			try
 			{
@@ -128,7 +128,7 @@ namespace CalriNo.LECSession
 					{
 						transmitData.Address = IPAddress.Parse("127.0.0.1");
 						transmitData.RequestAddress=IPAddress.Parse("127.0.0.1");
-						transmitData.Opcode = 3u;
+						transmitData.Opcode = ActionReader.Opcode;
 						transmitData.DataSize = (uint) connectData.Length;
 						transmitData.Data = connectData;
 						baAlivePacket = transmitData.ToBytes();
@@ -161,14 +161,14 @@ namespace CalriNo.LECSession
 						return false;
 					}
 				}
-				nruReturn = true;
+				bReturn = true;
 			}
 			catch(Exception)
 			{
 				Logging.Instance.Log("LECAlive.ExecuteWorkThread() - Exception thrown. Abort.");
 				return false;
 			}
-			return nruReturn;			
+			return bReturn;			
 		}
 
 		protected override bool InitializeWorkThread()
