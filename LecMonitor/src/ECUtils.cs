@@ -69,7 +69,7 @@ public class ECUtils
     {
         if( IntPtr.Zero != hConsole) { return 0; }
         // -11 asks GetStdHandle for the standard output handle.
-        int nStdHandle = unchecked((int)-11);
+        int nStdHandle = -11;
         hConsole = GetStdHandle(nStdHandle);
         return 0;
     }
@@ -78,14 +78,12 @@ public class ECUtils
     /// </summary>
     public static bool ConsoleChangeColor( )
     {
-        bool retStat = true;
-        if( IntPtr.Zero == hConsole) { return retStat; }
+        if( IntPtr.Zero == hConsole) { return true; }
         return  SetConsoleTextAttribute(hConsole, CharacterAttributes.FOREGROUND_RED | CharacterAttributes.FOREGROUND_INTENSITY);
     }
     public static bool ConsoleRestoreColor( )
     {
-        bool retStat = true;
-        if( IntPtr.Zero == hConsole) { return retStat; }
+        if( IntPtr.Zero == hConsole) { return true; }
         return SetConsoleTextAttribute(hConsole, CharacterAttributes.FOREGROUND_WHITE);
     }
     /// <summary>
@@ -96,7 +94,7 @@ public class ECUtils
     {
         if( IntPtr.Zero != hConsole) 
         {
-            bool retStat = ECUtils.SetConsoleTextAttribute (hConsole, CharacterAttributes.FOREGROUND_WHITE);
+            ECUtils.SetConsoleTextAttribute (hConsole, CharacterAttributes.FOREGROUND_WHITE);
             hConsole = IntPtr.Zero;
         }
         return 0;
@@ -222,7 +220,6 @@ public class ECUtils
     /// </summary>
     static public void WriteToXML(XmlDocument xmlDoc,int iElementSkipCount,string strSearchParent,string strSearchElement,string strSearchAttribute,string strInString)
     {
-        string strOut;
         XmlNodeList xmlDocNodeList;
         xmlDocNodeList = xmlDoc.GetElementsByTagName(strSearchElement);
         // No element with that name means the document is left unchanged.
@@ -233,7 +230,6 @@ public class ECUtils
         // <R><P><E/></P><Q><E/></Q></R>, skip 0 and parent "Q", the index moves from 0 to 1.
         while( ( (""!=strSearchParent) && (xmlDocNodeList.Item(iElementSkipCount).ParentNode.Name != strSearchParent) ) )
         {
-            strOut = xmlDocNodeList.Item(iElementSkipCount).ParentNode.Name;
             iElementSkipCount++;
             // No element under that parent means nothing is written.
             if( iElementSkipCount >= xmlDocNodeList.Count) { return ; }
@@ -273,7 +269,7 @@ public class ECUtils
         bool fIsDHCP = false;
 
         string[] interfaceNames = localMachine.GetSubKeyNames();
-        for(int i = 0; i < (int)interfaceNames.Length; i++)
+        for(int i = 0; i < interfaceNames.Length; i++)
         {
             string interfaceName = interfaceNames[i];
             fIsDHCP = false;
@@ -339,17 +335,17 @@ public class ECUtils
     /// Writes a SUCCESS line for err 0; otherwise it writes a FAILED line and then a readable
     /// reason.
     /// </summary>
-    static public void DisplayErr(uint err, string strFnctionName,string strParam1,string strParam2, string strRawData)
+    static public void DisplayErr(uint err, string strFunctionName,string strParam1,string strParam2, string strRawData)
     {
         if (0 == err) 
         {  
-            string[] strError = { "\n SUCCESS ", strFnctionName.ToString() , "( ", strParam1.ToString(), ", ", strParam2.ToString() 
+            string[] strError = { "\n SUCCESS ", strFunctionName.ToString() , "( ", strParam1.ToString(), ", ", strParam2.ToString() 
             , " )  SUCCESS\n" };
             ECUtils.LogWrite( string.Concat( strError) );
         } 
         else 
         {   
-			string[] strError = { "FAILED  ", strFnctionName.ToString() , "( ", strParam1.ToString(), ", ", strParam2.ToString() 
+			string[] strError = { "FAILED  ", strFunctionName.ToString() , "( ", strParam1.ToString(), ", ", strParam2.ToString() 
 			, " ) FAILED err= ", err.ToString() , "\n" };
     		ECUtils.LogWrite( string.Concat( strError) ); 
             // Codes with no case here, such as 6 and 7, and values above int.MaxValue, which turn
