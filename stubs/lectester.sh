@@ -16,5 +16,5 @@ bash "$ROOT/stubs/netns.sh" bash -c '
     mono LecController.exe AdminConfig.xml > /dev/null &
     CONTROLLER=$!
     trap "kill $CONTROLLER" EXIT
-    cd "$ROOT/005_part/bin/Debug/net48"
+    cd "$ROOT/LecTester/bin/Debug/net48"
     mono LecTester.exe'

@@ -30,7 +30,7 @@ public class ECSession
     public eFixDataType FixDataType(int i) { return (eFixDataType)iFixDataType[i]; }
     public string StorageName(int i)  { return strStorageName[i]; }
     string _LocalIPAddress;
-    public string m_LocalIPAddress { get { return _LocalIPAddress; } set { _LocalIPAddress = value; } }
+    public string LocalIPAddress { get { return _LocalIPAddress; } set { _LocalIPAddress = value; } }
 
     string _strAddress;
     public string Address { get { return _strAddress; } }
@@ -87,7 +87,7 @@ public class ECSession
 
         Console.WriteLine("\nAbout to loginSession( ) .......");
         // Login to the target vision server
-        err = cS.loginSession(m_LocalIPAddress, Address, PortNumber, strErr, strBool, LEC_TIMEOUT);
+        err = cS.loginSession(LocalIPAddress, Address, PortNumber, strErr, strBool, LEC_TIMEOUT);
         ECUtils.DisplayErr(err, "cS.loginSession", Address, Convert.ToString(PortNumber), "");
         if (0 != err)
         {

@@ -29,10 +29,9 @@ public class ECBroadcast
         {
             // Create an instance and query the object
             ECUtils.LogWrite("Creating BROADCAST object. ");
-            Broadcast iInst = Broadcast.Instance;
             ECUtils.LogWrite("Querying BROADCAST Interface. ");
             // Broadcast.Instance gives the one shared broadcast object.
-            iA = iInst;
+            iA = Broadcast.Instance;
 
             // Issue a clientAttach on the Broadcast interface
             if (0 != iA.clientAttachBroadcast(strAddress, strLocalAddress, iPortNumber, ref piClientId))
@@ -55,7 +54,7 @@ public class ECBroadcast
     public void Detach()
     {
         ECUtils.LogWrite("\n\n Exiting.  clientDetachBroadcast( ) .......");
-        iA.clientDetachBroadcast((int) piClientId);
+        iA.clientDetachBroadcast(piClientId);
         Thread.Sleep(500);
     }
 
@@ -89,7 +88,7 @@ public class ECBroadcast
           status = iA.getBroadcastData(piClientId, strECName, (int)BroadcastType.SYSTEM_INFO, out strSysInfo);
           if (0 == status)
           {
-            ECUtils.LogWrite("\n\n SUCCESS iA.getBroadcastData('" + strECName.ToString() + "', 0x00000001)\n");
+            ECUtils.LogWrite("\n\n SUCCESS iA.getBroadcastData('" + strECName + "', 0x00000001)\n");
             ECUtils.ReadFromXML(strSysInfo, 0, ECUtils.strAVer, null, out strCurrServerVer);
             ECUtils.ReadFromXML(strSysInfo, 0, ECUtils.strFPGAFirmVer, null, out strCurrFpgaVer );
             ECUtils.ReadFromXML(strSysInfo, 0, ECUtils.strIP, null, out strCurrECAddress);
@@ -119,7 +118,7 @@ public class ECBroadcast
             status = iA.getBroadcastData(piClientId, strECName, (int)BroadcastType.SYSTEM_STATUS, out strStatInfo);
             if (0 == status)
             {
-                ECUtils.LogWrite("\n\n SUCCESS iA.getBroadcastData('" + strECName.ToString() + "', 0x00000007)\n");
+                ECUtils.LogWrite("\n\n SUCCESS iA.getBroadcastData('" + strECName + "', 0x00000007)\n");
             }
             else
             {
