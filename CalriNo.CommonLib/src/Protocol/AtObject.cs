@@ -46,14 +46,13 @@ namespace CalriNo.CommonLib.Protocol
 			// outside 0..Count-1 throws.
 			set
 			{
-				int iRet;
 				if ( idx > -1 && idx < m_lstInstructions.Count )
 				{
 					m_lstInstructions[ idx ] = value;
 				}
 				else if ( idx == m_lstInstructions.Count )
 				{
-					iRet = m_lstInstructions.Add( value );
+					m_lstInstructions.Add( value );
 				}
 				else
 				{
@@ -239,11 +238,9 @@ namespace CalriNo.CommonLib.Protocol
 
 		public void JobCommandsToObject( ArrayList jobCommands )
 		{
-			int				iRet;
-
 			foreach ( AtCommand oJobCommand in jobCommands )
 			{
-				iRet = m_lstInstructions.Add( oJobCommand );
+				m_lstInstructions.Add( oJobCommand );
 			}
 		}
 		
@@ -468,11 +465,10 @@ namespace CalriNo.CommonLib.Protocol
 				ProcessCommands();
 			}
 
-			int iRet;
 			foreach ( object objCommand in m_lstInstructions )
 			{
 				currCommand = (AtCommand)objCommand;
-				iRet = lstCommands.Add( currCommand );
+				lstCommands.Add( currCommand );
 			}
 
 			return lstCommands;
