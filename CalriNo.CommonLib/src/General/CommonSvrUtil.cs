@@ -130,8 +130,8 @@ namespace CalriNo.CommonLib.General
 				}
 				catch(Exception e)
 				{
-					Logging.Instance.Log(0, "Exception thrown in PermUSBStoragePath::PermFlashStorage");
-					Logging.Instance.Log(0, e.ToString());
+					Logging.Instance.Log(Logging.ErrorLevels.Error, "Exception thrown in PermUSBStoragePath::PermFlashStorage");
+					Logging.Instance.Log(Logging.ErrorLevels.Error, e.ToString());
 					pstr = "";
 				}
 

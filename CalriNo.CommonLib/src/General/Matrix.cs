@@ -155,7 +155,7 @@ namespace CalriNo.CommonLib.General
 		public void ModifyMatrix(double pdScaleX, double pdScaleY, double pdOffsetX, double pdOffsetY, double pdRotation)
 		{
 			double	dCos, dSin;
-			double	dTmp;
+			double	dRadians;
 
 			//Set the matrix to zeroes.
 			Array.Clear(this.m_dC, 0, 9);
@@ -185,9 +185,9 @@ namespace CalriNo.CommonLib.General
 			{
 				// Degrees are converted to radians by multiplying by pi/180. For example, 45 gives
 				// about 0.7854.
-				dTmp = pdRotation * 0.017453292519943295;
-				dCos = Math.Cos(dTmp);
-				dSin = Math.Sin(dTmp);
+				dRadians = pdRotation * 0.017453292519943295;
+				dCos = Math.Cos(dRadians);
+				dSin = Math.Sin(dRadians);
 			}
 
 			//Populate translation matrix.

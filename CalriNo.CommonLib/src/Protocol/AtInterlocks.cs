@@ -89,17 +89,17 @@ namespace CalriNo.CommonLib.Protocol
 		{
 			// Config is widened to 4 bytes, so the message is 8 bytes: ID then the config value in
 			// machine byte order.
-			byte[] bytes0 = BitConverter.GetBytes((Int32)Config);
+			byte[] bConfig = BitConverter.GetBytes((Int32)Config);
 
-			int iTotalSize = 4 + bytes0.Length; // Msg Header
+			int iTotalSize = 4 + bConfig.Length; // Msg Header
 			byte[] bytes = new byte[iTotalSize];
 			int i = 0;
 
 			Array.Copy(BitConverter.GetBytes(AtInterlocksReader.ID), 0, bytes, i, 4);
 			i += 4;
 
-			Array.Copy(bytes0, 0, bytes, i, bytes0.Length);
-			i += bytes0.Length;
+			Array.Copy(bConfig, 0, bytes, i, bConfig.Length);
+			i += bConfig.Length;
 
 			return bytes;
 		}

@@ -72,12 +72,12 @@ namespace CalriNo.CommonLib.Protocol
         /// <returns>A byte array containing this objects data</returns>
         public byte[] ToBytes()
         {
-            byte[] bByteArray1 = BitConverter.GetBytes(RepeatCount);
-            byte[] bByteArray2 = BitConverter.GetBytes(RemoveAfterRun);
+            byte[] bRepeatCount = BitConverter.GetBytes(RepeatCount);
+            byte[] bRemoveAfterRun = BitConverter.GetBytes(RemoveAfterRun);
 
             // Size uses the character count of the name, which matches the byte count only for
             // ASCII; a 3-char name gives 4+4+3+4+1 = 16 bytes.
-            int iTotalSize = 4 + 4 + StorageName.Length + bByteArray1.Length + bByteArray2.Length;
+            int iTotalSize = 4 + 4 + StorageName.Length + bRepeatCount.Length + bRemoveAfterRun.Length;
             byte[] bytes = new byte[iTotalSize];
 
             int i = 0;
@@ -90,11 +90,11 @@ namespace CalriNo.CommonLib.Protocol
             Array.Copy(new System.Text.ASCIIEncoding().GetBytes(StorageName), 0, bytes, i, StorageName.Length);
             i += StorageName.Length;
 
-            Array.Copy(bByteArray1, 0, bytes, i, bByteArray1.Length);
-            i += bByteArray1.Length;
+            Array.Copy(bRepeatCount, 0, bytes, i, bRepeatCount.Length);
+            i += bRepeatCount.Length;
 
-            Array.Copy(bByteArray2, 0, bytes, i, bByteArray2.Length);
-            i += bByteArray2.Length;
+            Array.Copy(bRemoveAfterRun, 0, bytes, i, bRemoveAfterRun.Length);
+            i += bRemoveAfterRun.Length;
 
             return bytes;
         }

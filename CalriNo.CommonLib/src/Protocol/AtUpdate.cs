@@ -11,7 +11,7 @@ namespace CalriNo.CommonLib.Protocol
 		{}
 
 		public void Add(string pstrFilename)
-		{	int	n  = m_lstFilenames.Add(pstrFilename);
+		{	m_lstFilenames.Add(pstrFilename);
 		}
 
 		/// <summary>

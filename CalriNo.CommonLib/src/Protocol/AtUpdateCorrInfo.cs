@@ -137,8 +137,7 @@ namespace CalriNo.CommonLib.Protocol
 						}
 						default:
 						{
-							bool	bRead;
-							bRead = pxmlRead.Read();
+							pxmlRead.Read();
 							break;
 						}
 					}

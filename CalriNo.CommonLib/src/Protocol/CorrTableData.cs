@@ -100,37 +100,37 @@ namespace CalriNo.CommonLib.Protocol
 
 			poWrite.WriteWhitespace("\r\n" + strIndent + "\t");
 
-			StringBuilder	xDelimatedstring = new StringBuilder();
+			StringBuilder	xDelimitedString = new StringBuilder();
 			foreach(Point3D ptOffset in this.CorrectOffsets)
-			{	if(xDelimatedstring.Length != 0)
-					xDelimatedstring.Append("," + ptOffset.X.ToString(CultureInfo.InvariantCulture));
+			{	if(xDelimitedString.Length != 0)
+					xDelimitedString.Append("," + ptOffset.X.ToString(CultureInfo.InvariantCulture));
 				else
-					xDelimatedstring.Append(ptOffset.X.ToString(CultureInfo.InvariantCulture));
+					xDelimitedString.Append(ptOffset.X.ToString(CultureInfo.InvariantCulture));
 			}
 
-			poWrite.WriteElementString("x-axis", xDelimatedstring.ToString());
+			poWrite.WriteElementString("x-axis", xDelimitedString.ToString());
 			poWrite.WriteWhitespace("\r\n" + strIndent + "\t");
 
-			StringBuilder	yDelimatedstring = new StringBuilder();
+			StringBuilder	yDelimitedString = new StringBuilder();
 			foreach(Point3D ptOffset in this.CorrectOffsets)
-			{	if(yDelimatedstring.Length != 0)
-					yDelimatedstring.Append("," + ptOffset.Y.ToString(CultureInfo.InvariantCulture));
+			{	if(yDelimitedString.Length != 0)
+					yDelimitedString.Append("," + ptOffset.Y.ToString(CultureInfo.InvariantCulture));
 				else
-					yDelimatedstring.Append(ptOffset.Y.ToString(CultureInfo.InvariantCulture));
+					yDelimitedString.Append(ptOffset.Y.ToString(CultureInfo.InvariantCulture));
 			}
-			poWrite.WriteElementString("y-axis", yDelimatedstring.ToString());
+			poWrite.WriteElementString("y-axis", yDelimitedString.ToString());
 
 			poWrite.WriteWhitespace("\r\n" + strIndent + "\t");
 
-			StringBuilder	zDelimatedstring = new StringBuilder();
+			StringBuilder	zDelimitedString = new StringBuilder();
 			foreach(Point3D ptOffset in this.CorrectOffsets)
-			{	if(zDelimatedstring.Length != 0)
-					zDelimatedstring.Append("," + ptOffset.Z.ToString(CultureInfo.InvariantCulture));
+			{	if(zDelimitedString.Length != 0)
+					zDelimitedString.Append("," + ptOffset.Z.ToString(CultureInfo.InvariantCulture));
 				else
-					zDelimatedstring.Append(ptOffset.Z.ToString(CultureInfo.InvariantCulture));
+					zDelimitedString.Append(ptOffset.Z.ToString(CultureInfo.InvariantCulture));
 			}
 
-			poWrite.WriteElementString("z-axis", zDelimatedstring.ToString());
+			poWrite.WriteElementString("z-axis", zDelimitedString.ToString());
 			poWrite.WriteWhitespace("\r\n" + strIndent);
 		}
 

@@ -261,7 +261,7 @@ namespace CalriNo.CommonLib.Protocol
 								piIndexOpcode = piCurIndexOpcode;
 								return;
 							}
-							pbyteOpcode = BitConverter.GetBytes( 0x5111);
+							pbyteOpcode = BitConverter.GetBytes( (int)LECOpcodes.SetCorrectionTable);
 							Array.Copy( pbyteOpcode, 0, pbyteBuf, piBufSize, pbyteOpcode.Length);
 							piBufSize += pbyteOpcode.Length;
 							
@@ -299,8 +299,8 @@ namespace CalriNo.CommonLib.Protocol
 			}
 			catch(Exception e)
 			{
-				Logging.Instance.Log( 0, "DataThread.ProcessCorrectData() - Exception error 0x03d " + e.Message);
-				Logging.Instance.Log( 0, e.ToString());
+				Logging.Instance.Log( Logging.ErrorLevels.Error, "DataThread.ProcessCorrectData() - Exception error 0x03d " + e.Message);
+				Logging.Instance.Log( Logging.ErrorLevels.Error, e.ToString());
 			}
 
 		}

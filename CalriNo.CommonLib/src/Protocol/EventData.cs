@@ -47,16 +47,16 @@ public class EventData : EventReader, IBaseXmlWriter, IByteData {
 	/// offset 0, PayloadLow at 4.
 	/// </summary>
 	public virtual byte[] ToBytes() {
-		byte[] bTemp1 = BitConverter.GetBytes(PayloadHigh);
-		byte[] bTemp2 = BitConverter.GetBytes(PayloadLow);
-		byte[] bResult = new byte[bTemp1.Length + bTemp2.Length];
+		byte[] bPayloadHigh = BitConverter.GetBytes(PayloadHigh);
+		byte[] bPayloadLow = BitConverter.GetBytes(PayloadLow);
+		byte[] bResult = new byte[bPayloadHigh.Length + bPayloadLow.Length];
 		int iIndex = 0;
 
-		Array.Copy(bTemp1,0,bResult,iIndex,bTemp1.Length);
-		iIndex += bTemp1.Length;
+		Array.Copy(bPayloadHigh,0,bResult,iIndex,bPayloadHigh.Length);
+		iIndex += bPayloadHigh.Length;
 
-		Array.Copy(bTemp2,0,bResult,iIndex,bTemp2.Length);
-		iIndex += bTemp2.Length;
+		Array.Copy(bPayloadLow,0,bResult,iIndex,bPayloadLow.Length);
+		iIndex += bPayloadLow.Length;
 		return(bResult);
 	}
 

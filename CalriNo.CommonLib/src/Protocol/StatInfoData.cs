@@ -129,7 +129,7 @@ namespace CalriNo.CommonLib.Protocol
                 bXPosition                  = System.BitConverter.GetBytes(XPosition),
                 bYPosition                  = System.BitConverter.GetBytes(YPosition),
                 bXActPos                    = System.BitConverter.GetBytes(XActualPosition),
-                bResYA                      = System.BitConverter.GetBytes(YActualPosition),
+                bYActPos                      = System.BitConverter.GetBytes(YActualPosition),
                 bXTemperatureStatus         = System.BitConverter.GetBytes(XTemperatureStatus),
                 bYTemperatureStatus         = System.BitConverter.GetBytes(YTemperatureStatus),
                 bControllerTemperatureStatus = System.BitConverter.GetBytes(ControllerTemperatureStatus),
@@ -154,7 +154,7 @@ namespace CalriNo.CommonLib.Protocol
                 bXPosition.Length + 
                 bYPosition.Length + 
                 bXActPos.Length + 
-                bResYA.Length + 
+                bYActPos.Length + 
                 bXTemperatureStatus.Length + 
                 bYTemperatureStatus.Length + 
                 bControllerTemperatureStatus.Length + 
@@ -187,8 +187,8 @@ namespace CalriNo.CommonLib.Protocol
             System.Array.Copy(bXActPos, 0, bPacket, i, bXActPos.Length);
             i += bXActPos.Length;
 
-            System.Array.Copy(bResYA, 0, bPacket, i, bResYA.Length);
-            i += bResYA.Length;
+            System.Array.Copy(bYActPos, 0, bPacket, i, bYActPos.Length);
+            i += bYActPos.Length;
 
             System.Array.Copy(bXTemperatureStatus, 0, bPacket, i, bXTemperatureStatus.Length);
             i += bXTemperatureStatus.Length;

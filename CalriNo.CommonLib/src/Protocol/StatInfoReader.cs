@@ -45,11 +45,11 @@ namespace CalriNo.CommonLib.Protocol
         private short   m_sXPosition;
         private short   m_sYActualPosition;
         private short   m_sYPosition;
-        private int     m_uiJobDataCounter;
+        private int     m_iJobDataCounter;
         /// <summary>
         /// Holds 16 bits for revision 1 streams and 32 bits for revision 2.
         /// </summary>
-        private uint    m_usCurrentDIO;
+        private uint    m_uiCurrentDIO;
         private ushort  m_usInterlock;
         /// <summary>
         /// Raw packed marker value. Use the JobMarker class to split it into Id, Percent and
@@ -78,8 +78,8 @@ namespace CalriNo.CommonLib.Protocol
 
         public uint CurrentDIO
         {
-            get { return m_usCurrentDIO; }
-            set { m_usCurrentDIO = value; }
+            get { return m_uiCurrentDIO; }
+            set { m_uiCurrentDIO = value; }
         }
 
         public override string DefaultFileName
@@ -100,8 +100,8 @@ namespace CalriNo.CommonLib.Protocol
 
         public int JobDataCounter
         {
-            get { return m_uiJobDataCounter; }
-            set { m_uiJobDataCounter = value; }
+            get { return m_iJobDataCounter; }
+            set { m_iJobDataCounter = value; }
         }
 
         public ushort JobMarker

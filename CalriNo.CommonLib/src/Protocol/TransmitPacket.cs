@@ -55,7 +55,7 @@ namespace CalriNo.CommonLib.Protocol
         /// </summary>
         static TransmitPacket()
         {
-            FixedPacketSize = TransmitPacket.TransmitIdentify.Length + 4 + 8 + 8 + 4 + 4;
+            FixedPacketSize = TransmitPacket.TransmitIdentify.Length + 4 + IPLength + IPLength + 4 + 4;
         }
 
         #endregion methods static
@@ -109,8 +109,7 @@ namespace CalriNo.CommonLib.Protocol
         {
             // Encodes the ASCII identifier that must open every packet. Parsing compares against
             // it, and ToBytes writes it first.
-            System.Text.ASCIIEncoding Auto = new ASCIIEncoding();
-            this.Protocol = Auto.GetBytes(TransmitPacket.TransmitIdentify);
+            this.Protocol = new ASCIIEncoding().GetBytes(TransmitPacket.TransmitIdentify);
             Initialize();
         }
 
@@ -121,8 +120,7 @@ namespace CalriNo.CommonLib.Protocol
         /// </summary>
         public TransmitPacket(byte[] pbPacketStream)
         {
-            System.Text.ASCIIEncoding Auto = new ASCIIEncoding();
-            this.Protocol = Auto.GetBytes(TransmitPacket.TransmitIdentify);
+            this.Protocol = new ASCIIEncoding().GetBytes(TransmitPacket.TransmitIdentify);
             this.Initialize();
 
             int i = 0; 
@@ -206,7 +204,7 @@ namespace CalriNo.CommonLib.Protocol
                 bIP             = new byte[IPLength],
                 bReqIP          = new byte[IPLength],
                 bOpcode         = System.BitConverter.GetBytes(m_uiOpcode),
-                bRevision       = System.BitConverter.GetBytes(m_uiDataSize);
+                bDataSize       = System.BitConverter.GetBytes(m_uiDataSize);
 
             // A null address leaves the default 8 zero bytes. An IPv4 address yields 4 bytes,
             // which the padding terms below bring back to 8.
@@ -225,7 +223,7 @@ namespace CalriNo.CommonLib.Protocol
                 bReqIP.Length + 
                 (bReqIP.Length < IPLength ? IPLength - bReqIP.Length : 0) + 
                 bOpcode.Length + 
-                bRevision.Length + 
+                bDataSize.Length + 
                 (Data != null ? Data.Length : 0)];
 
             int i = 0;
@@ -252,8 +250,8 @@ namespace CalriNo.CommonLib.Protocol
             System.Array.Copy(bOpcode,0,bPacket,i,bOpcode.Length);
             i += bOpcode.Length;
 
-            System.Array.Copy(bRevision,0,bPacket,i,bRevision.Length);
-            i += bRevision.Length;
+            System.Array.Copy(bDataSize,0,bPacket,i,bDataSize.Length);
+            i += bDataSize.Length;
 
             // The payload is copied only when DataSize is non-zero, so DataSize and Data must be
             // set together.

@@ -72,29 +72,29 @@ public class UserConfigData : UserConfigReader, IBaseXmlWriter, IByteData {
 	/// at 256; shorter ones are padded with zero bytes.
 	/// </summary>
 	public virtual byte[] ToBytes() {
-		byte[] bTemp1 = BitConverter.GetBytes(XOffset);
-		byte[] bTemp2 = BitConverter.GetBytes(YOffset);
-		byte[] bTemp3 = BitConverter.GetBytes(XGain);
-		byte[] bTemp4 = BitConverter.GetBytes(YGain);
-		byte[] bTemp5 = BitConverter.GetBytes(Rotation);
+		byte[] bXOffset = BitConverter.GetBytes(XOffset);
+		byte[] bYOffset = BitConverter.GetBytes(YOffset);
+		byte[] bXGain = BitConverter.GetBytes(XGain);
+		byte[] bYGain = BitConverter.GetBytes(YGain);
+		byte[] bRotation = BitConverter.GetBytes(Rotation);
 		// The size works out to 2+2+4+4+4+6*256 = 1040 bytes.
-		byte[] bResult = new byte[bTemp1.Length + bTemp2.Length + bTemp3.Length + bTemp4.Length + bTemp5.Length + 256 + 256 + 256 + 256 + 256 + 256];
+		byte[] bResult = new byte[bXOffset.Length + bYOffset.Length + bXGain.Length + bYGain.Length + bRotation.Length + 256 + 256 + 256 + 256 + 256 + 256];
 
 		int iIndex = 0;
-		Array.Copy(bTemp1,0,bResult,iIndex,bTemp1.Length);
-		iIndex += bTemp1.Length;
+		Array.Copy(bXOffset,0,bResult,iIndex,bXOffset.Length);
+		iIndex += bXOffset.Length;
 
-		Array.Copy(bTemp2,0,bResult,iIndex,bTemp2.Length);
-		iIndex += bTemp2.Length;
+		Array.Copy(bYOffset,0,bResult,iIndex,bYOffset.Length);
+		iIndex += bYOffset.Length;
 
-		Array.Copy(bTemp3,0,bResult,iIndex,bTemp3.Length);
-		iIndex += bTemp3.Length;
+		Array.Copy(bXGain,0,bResult,iIndex,bXGain.Length);
+		iIndex += bXGain.Length;
 
-		Array.Copy(bTemp4,0,bResult,iIndex,bTemp4.Length);
-		iIndex += bTemp4.Length;
+		Array.Copy(bYGain,0,bResult,iIndex,bYGain.Length);
+		iIndex += bYGain.Length;
 
-		Array.Copy(bTemp5,0,bResult,iIndex,bTemp5.Length);
-		iIndex += bTemp5.Length;
+		Array.Copy(bRotation,0,bResult,iIndex,bRotation.Length);
+		iIndex += bRotation.Length;
 
 		Array.Copy(m_byteUserVar1,0,bResult,iIndex,m_byteUserVar1.Length);
 		iIndex += 256;
