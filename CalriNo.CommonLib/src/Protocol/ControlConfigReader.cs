@@ -4,10 +4,10 @@
 // float	m_fMotfCalGain		:: Calibration Gain for the built-in encoder.
 // float	m_fMotfEncoderCal	:: Calibration Scale Factor for the built-in encoder.
 // int		m_iCardType			:: Type of nScan controller card being used.  (16 bit platform, 20 bit platform etc.)
-// ushort	m_iInterlockConfig	:: Defines how interlocks are configured.
+// ushort	m_usInterlockConfig	:: Defines how interlocks are configured.
 // int		m_iJumpPeriodOffset	:: Additional time that control spends after the shortest laser jump, similar to (DSP_TIMING_COMPENSATE) in legacy scanners.
 // int		m_iMarkPeriodOffset	:: Additional time that control spends after the shortest laser mark, similar to (DSP_TIMING_COMPENSATE) in legacy scanners.
-// uint		m_iServoConfig		:: Determines the auto-scale and unification settings.
+// uint		m_uiServoConfig		:: Determines the auto-scale and unification settings.
 // short	m_sMotfDirection	:: Rotation that standardizes the onboard encoder's motion with the direction needed in the nScanCore architecture.
 // string	m_strDefaultFileName :: Name of the file containing the Controller Configuration table
 // string	m_strType			:: Name of the Controller Configuration table
@@ -59,10 +59,10 @@ public class ControlConfigReader : BaseConfig, IBaseXmlReader {
 	private float m_fMotfCalGain;
 	private float m_fMotfEncoderCal;
 	private int m_iCardType;
-	private ushort m_iInterlockConfig;
+	private ushort m_usInterlockConfig;
 	private int m_iJumpPeriodOffset;
 	private int m_iMarkPeriodOffset;
-	private uint m_iServoConfig;
+	private uint m_uiServoConfig;
 	private short m_sMotfDirection;
 	private string m_strDefaultFileName;
 	private static readonly string m_strDisplayName;
@@ -160,10 +160,10 @@ public class ControlConfigReader : BaseConfig, IBaseXmlReader {
 
 	public ushort InterlockConfig {
 		get {
-			return(m_iInterlockConfig);
+			return(m_usInterlockConfig);
 		}
 		set {
-			m_iInterlockConfig = value;
+			m_usInterlockConfig = value;
 		}
 	}
 
@@ -267,10 +267,10 @@ public class ControlConfigReader : BaseConfig, IBaseXmlReader {
 
 	public uint ServoConfig {
 		get {
-			return(m_iServoConfig);
+			return(m_uiServoConfig);
 		}
 		set {
-			m_iServoConfig = value;
+			m_uiServoConfig = value;
 		}
 	}
 

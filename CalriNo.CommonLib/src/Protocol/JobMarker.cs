@@ -37,7 +37,7 @@ namespace CalriNo.CommonLib.Protocol
 
         #region members
 
-        private ushort m_sValue;
+        private ushort m_usValue;
         #endregion members
 
         #region properties
@@ -46,7 +46,7 @@ namespace CalriNo.CommonLib.Protocol
         {
             get 
             {
-                if ((m_sValue & IdMask) >> 15 == 1)
+                if ((m_usValue & IdMask) >> 15 == 1)
                     return MarkerType.ObjectPercent;
                 else
                     return MarkerType.CyclePercent;
@@ -54,36 +54,36 @@ namespace CalriNo.CommonLib.Protocol
             set 
             { 
                 // Only the lowest bit of the enum value survives the shift and mask.
-                m_sValue = (ushort)(
-                    (m_sValue & ~IdMask) | ((sbyte)value << 15 & IdMask)); 
+                m_usValue = (ushort)(
+                    (m_usValue & ~IdMask) | ((sbyte)value << 15 & IdMask)); 
             }
         }
 
         public ushort Object
         {
-            get { return (ushort)(m_sValue & ObjectMask); }
-            set { m_sValue = (ushort)((m_sValue & ~ObjectMask) | (value & ObjectMask)); }    
+            get { return (ushort)(m_usValue & ObjectMask); }
+            set { m_usValue = (ushort)((m_usValue & ~ObjectMask) | (value & ObjectMask)); }    
         }
 
         public ushort Percent
         {
-            get { return (ushort)((m_sValue & PercentMask) >> 8); }
+            get { return (ushort)((m_usValue & PercentMask) >> 8); }
             // Values above 127 are cut to 7 bits instead of clamped. For example, 200 << 8 =
             // 0xC800, which masks to 0x4800 and reads back as 72.
-            set { m_sValue = (ushort)((m_sValue & ~PercentMask) | (value << 8 & PercentMask)); }    
+            set { m_usValue = (ushort)((m_usValue & ~PercentMask) | (value << 8 & PercentMask)); }    
         }
 
         public ushort Value
         {
-            get {return m_sValue;}
+            get {return m_usValue;}
         }
         #endregion properties
 
         #region methods
         public JobMarker() { }
-        public JobMarker(ushort psValue)
+        public JobMarker(ushort pusValue)
         {
-            this.m_sValue = psValue;
+            this.m_usValue = pusValue;
         }
 
         /// <summary>

@@ -35,7 +35,7 @@ namespace CalriNo.CommonLib.Protocol
         /// </summary>
         private string  m_strAddress            = "224.168.100.2";
         private ushort  m_usSysTime             = 5;
-        private string  m_usSysType             = "SysInfoData";
+        private string  m_strSysType             = "SysInfoData";
         private ushort  m_usStatTime            = 5;
         private string  m_strStatType           = "StatInfoData";
         private string  m_strFriendlyName       = @"LEC-1";
@@ -665,8 +665,8 @@ namespace CalriNo.CommonLib.Protocol
 
         public string SysType
         {
-            get { return m_usSysType; }
-            set { m_usSysType = value; }
+            get { return m_strSysType; }
+            set { m_strSysType = value; }
         } // SysType
 
         public override string Type

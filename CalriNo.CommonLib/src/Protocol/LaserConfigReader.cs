@@ -33,7 +33,7 @@ namespace CalriNo.CommonLib.Protocol
 		private bool m_bLaserEnableHigh;
 		private bool m_bLaserOnHigh;
         private bool m_bLaserOn2High;
-        private int m_bLaserOn2Cfg;
+        private int m_iLaserOn2Cfg;
         private bool m_bLaserPowerMode;
         private bool m_bLaserMOD1High;
         private bool m_bLaserMOD2High;
@@ -96,7 +96,7 @@ namespace CalriNo.CommonLib.Protocol
 			m_bLaserOnHigh=true;
             m_bLaserOn2High = true;
             // Default LON2 configuration value; a file's LON2Cfg element replaces it.
-            m_bLaserOn2Cfg = 2;
+            m_iLaserOn2Cfg = 2;
             m_bLaserMOD1High = true;
             m_bLaserMOD2High = true;
             m_bLaserFPKHigh = true;
@@ -249,8 +249,8 @@ namespace CalriNo.CommonLib.Protocol
         /// </summary>
         public int LaserOn2Cfg
         {
-            get { return m_bLaserOn2Cfg; }
-            set { m_bLaserOn2Cfg = value; }
+            get { return m_iLaserOn2Cfg; }
+            set { m_iLaserOn2Cfg = value; }
         }
 
         /// <summary>

@@ -20,11 +20,11 @@ namespace CalriNo.CommonLib.Protocol
 
         //Configuration Info Variables
         private ushort m_Orientation;
-		private double m_sLaserPower;
-		private double m_sLaserPowerComp;
-		private double m_sMarkSpeed;
-		private double m_sPeriod;
-		private double m_sPulseWidth;
+		private double m_dLaserPower;
+		private double m_dLaserPowerComp;
+		private double m_dMarkSpeed;
+		private double m_dPeriod;
+		private double m_dPulseWidth;
 		private string m_strDefaultFileName;
 
 		private readonly static string m_strDisplayName;
@@ -51,11 +51,11 @@ namespace CalriNo.CommonLib.Protocol
 			m_strDefaultFileName = "GlobalConfig.xml";
 
 			m_strVersion = "1.0";
-			m_sMarkSpeed = 1.0;
-			m_sLaserPower = 1.0;
-			m_sLaserPowerComp = 1.0;
-			m_sPulseWidth = 1.0;
-			m_sPeriod = 1.0;
+			m_dMarkSpeed = 1.0;
+			m_dLaserPower = 1.0;
+			m_dLaserPowerComp = 1.0;
+			m_dPulseWidth = 1.0;
+			m_dPeriod = 1.0;
 
 			m_strType = "PerformanceMatrixData";
 		}//PerformanceMatrixData()
@@ -71,11 +71,11 @@ namespace CalriNo.CommonLib.Protocol
 		// ------------------------------ BaseConfig ----------------------------
 		public static string DisplayName { get { return m_strDisplayName; } }
 		public ushort FieldOrientation { get { return m_Orientation; } set { m_Orientation = value; } }
-		public double LaserPowerCompPercent { get { return m_sLaserPowerComp; } set { m_sLaserPowerComp = value; } }
-		public double LaserPowerPercent { get { return m_sLaserPower; } set { m_sLaserPower = value; } }
-		public double MarkSpeedPercent { get { return m_sMarkSpeed; } set { m_sMarkSpeed = value; } }
-		public double PeriodPercent { get { return m_sPeriod; } set { m_sPeriod = value; } }
-		public double PulseWidthPercent { get { return m_sPulseWidth; } set { m_sPulseWidth = value; } }
+		public double LaserPowerCompPercent { get { return m_dLaserPowerComp; } set { m_dLaserPowerComp = value; } }
+		public double LaserPowerPercent { get { return m_dLaserPower; } set { m_dLaserPower = value; } }
+		public double MarkSpeedPercent { get { return m_dMarkSpeed; } set { m_dMarkSpeed = value; } }
+		public double PeriodPercent { get { return m_dPeriod; } set { m_dPeriod = value; } }
+		public double PulseWidthPercent { get { return m_dPulseWidth; } set { m_dPulseWidth = value; } }
 		public override string Type { get { return m_strType; } }
 		public override string Version { get { return m_strVersion; } }
 		public Int16 XOffset { get { return m_sXOffset; } set { m_sXOffset = value; } }
