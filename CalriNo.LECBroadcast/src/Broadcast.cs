@@ -635,7 +635,7 @@ namespace CalriNo.LECBroadcast
 
 					// Receive broadcast
 					m_oReceiveEvent.Reset();
-					m_bReceived = null;
+					m_abReceived = null;
 					Thread threadReceive = new Thread(new ThreadStart(this.ReceiveProc));
 					threadReceive.IsBackground = true;
 					threadReceive.Start();
@@ -648,7 +648,7 @@ namespace CalriNo.LECBroadcast
 					}
 
 					// Check result
-					if (m_bReceived == null) {
+					if (m_abReceived == null) {
 
 						continue;
 					}
@@ -657,11 +657,11 @@ namespace CalriNo.LECBroadcast
 					byte[] abDataId = new byte[4];
 					// Packets shorter than the four-byte "LECs" tag, or with any other tag, are
 					// ignored.
-					if (m_bReceived.Length < abDataId.Length) {
+					if (m_abReceived.Length < abDataId.Length) {
 
 						continue;
 					}
-					Array.Copy(m_bReceived, abDataId, abDataId.Length);
+					Array.Copy(m_abReceived, abDataId, abDataId.Length);
 
 					if ("LECs".CompareTo(Encoding.ASCII.GetString(abDataId)) != 0) {
 
@@ -669,7 +669,7 @@ namespace CalriNo.LECBroadcast
 					}
 
 					// Process packet
-					ServerAdPacket newPacket = new ServerAdPacket(m_bReceived);
+					ServerAdPacket newPacket = new ServerAdPacket(m_abReceived);
 
 					// Initialize data
 					BaseConfig recPackage = null;
@@ -713,7 +713,7 @@ namespace CalriNo.LECBroadcast
 		{
 			try {				
 				if (m_oClientReceive != null && m_oGroupEP != null) {
-					m_bReceived = m_oClientReceive.Receive(ref m_oGroupEP);
+					m_abReceived = m_oClientReceive.Receive(ref m_oGroupEP);
 				}
 			}
 				
@@ -895,7 +895,7 @@ namespace CalriNo.LECBroadcast
 						}
 					}
 
-					// Send a log messgage
+					// Send a log message
 					Logging.Instance.Log(Logging.Levels.BroadcastLevel, 
 										 "LECReceive.UpdateServerList() - Server " +
 										 (pipAddress == null ? "127.0.0.1" : pipAddress.ToString()) +
@@ -948,7 +948,7 @@ namespace CalriNo.LECBroadcast
 
 			}
 
-			// Send a log messgage
+			// Send a log message
 			Logging.Instance.Log(Logging.Levels.BroadcastLevel, 
 								 "LECReceive.UpdateServerList() - Server " +
 								 (pipAddress == null ? "127.0.0.1" : pipAddress.ToString()) +
@@ -994,7 +994,7 @@ namespace CalriNo.LECBroadcast
                 XmlTextWriter oTextWriter = new XmlTextWriter(oWriter);
                 oTextWriter.WriteStartElement(null, "LECList", null);
 
-                // Transverse data to find selected server and configuration record
+                // Traverse data to find selected server and configuration record
                 ArrayList oDataList = GetServerNameList();
 
                 foreach (BroadcastNameData oData in oDataList)
@@ -1199,7 +1199,7 @@ namespace CalriNo.LECBroadcast
         /// </summary>
         private ArrayList GetServerNameList()
         {
-            // Transverse data to find selected server and configuration record
+            // Traverse data to find selected server and configuration record
             ArrayList oNewDataList = new ArrayList();
             string strIPList = "";
 
@@ -1262,7 +1262,7 @@ namespace CalriNo.LECBroadcast
 		private UdpClient m_oClientReceive;
 		private IPEndPoint m_oGroupEP;
 		private int m_iPort;
-		private byte[] m_bReceived;
+		private byte[] m_abReceived;
 		private ManualResetEvent m_oReceiveEvent;
 
 		#endregion

@@ -13,7 +13,7 @@ namespace CalriNo.LECBroadcast
     /// </summary>
     Null,
     /// <summary>
-    /// next advertise pocket received
+    /// next advertise packet received
     /// </summary>
     Connected,
     /// <summary>
@@ -21,12 +21,12 @@ namespace CalriNo.LECBroadcast
     /// </summary>
     ConnectedBusy,
     /// <summary>
-    /// no advertise pocket in <x> seconds
+    /// no advertise packet in <x> seconds
     /// value: e_dtAdvertisePacketTimeout
     /// </summary>
     Disconnected,
     /// <summary>
-    /// no busy advertise pocket in <x> seconds
+    /// no busy advertise packet in <x> seconds
     /// value: e_dtAdvertisePacketTimeout
     /// </summary>
     DisconnectedBusy,
