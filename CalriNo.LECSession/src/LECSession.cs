@@ -69,10 +69,10 @@ namespace CalriNo.LECSession{
 
 		public uint ExternalStartTimeout{
 			get{
-				return m_iExternalStartTimeout;
+				return m_uiExternalStartTimeout;
 			}
 			set{
-				m_iExternalStartTimeout = value;
+				m_uiExternalStartTimeout = value;
 			}
 		}
 
@@ -471,7 +471,7 @@ namespace CalriNo.LECSession{
 		double m_dMarkSpeedStepPeriod;
 		int m_iExternalDebounce;
 		int m_iExternalPort;
-		uint m_iExternalStartTimeout;
+		uint m_uiExternalStartTimeout;
 		int m_iMOTFWaitForCount;
 		int m_iTriggerMode;
 		ArrayList m_lstObjects;
@@ -794,7 +794,7 @@ namespace CalriNo.LECSession{
 
 					if (isU32) {
 						RegXml.WriteElementString(regName, "0x"+System.BitConverter.ToUInt32(regData, regIdx).ToString("X"));
-						//skip this 32bit reigster
+						//skip this 32bit register
 						regIdx+=4;
 						continue;
 					}
@@ -803,21 +803,21 @@ namespace CalriNo.LECSession{
 						// index still moves 4.
 						UInt16 val = System.BitConverter.ToUInt16(regData, regIdx);
 						RegXml.WriteElementString(regName, val.ToString());
-						//skip this 32bit reigster
+						//skip this 32bit register
 						regIdx+=4;
 						continue;
 					}
 					else if(isS16){
 						short val = System.BitConverter.ToInt16(regData, regIdx);
 						RegXml.WriteElementString(regName, val.ToString());
-						//skip this 32bit reigster
+						//skip this 32bit register
 						regIdx+=4;
 						continue;
 					}
 					else if(isS32){
 						int val = System.BitConverter.ToInt32(regData, regIdx);
 						RegXml.WriteElementString(regName, val.ToString());
-						//skip this 32bit reigster
+						//skip this 32bit register
 						regIdx+=4;
 						continue;
 					}
