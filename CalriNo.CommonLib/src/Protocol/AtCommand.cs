@@ -273,12 +273,12 @@ namespace CalriNo.CommonLib.Protocol
             m_lstParameters = new ArrayList();
             Opcode = pusOpcode;
             string lstrValue;
-            //Gather parameter opcodes that need to be in hex representation
-            bool nbIsHex1, nbIsMotfCalCf, nbIsHex2;
-            bool nbIsMotfCount, nbIsHex3, nbIsCorrTblCount;
-            short lsParam1, lsMotfCalCfOffset;
-            int liRound, lsCorrTblCnt;
-            uint luiOffset;
+            //Flags that choose how each parameter string is parsed
+            bool nbIsHex, nbIsMotfCalCf, nbIsUInt32;
+            bool nbIsInt32, nbIsInt16, nbIsBytePair;
+            short lsParam1, lsParam2;
+            int liRound, liValue;
+            uint luiValue;
             bool pulseParam = false;
             byte paramByte = 0;
             // Counts input strings, not words added, so the indices tested below refer to
@@ -295,12 +295,12 @@ namespace CalriNo.CommonLib.Protocol
                     case LECOpcodes.SetGalvoDACConfig:
                     case LECOpcodes.SetServoConfig:
                         {
-                            nbIsHex1 = true;
+                            nbIsHex = true;
                         }
                         break;
                     default:
                         {
-                            nbIsHex1 = false;
+                            nbIsHex = false;
                         }
                         break;
                 }
@@ -315,19 +315,19 @@ namespace CalriNo.CommonLib.Protocol
                     // into two words.
                     case LECOpcodes.SetLaserStandby:
                         {
-                            nbIsHex2 = (liParamCount == 1 || liParamCount == 2);
+                            nbIsUInt32 = (liParamCount == 1 || liParamCount == 2);
                         }
                         break;
                     // For WaitForIO, strings 2 and 3 are unsigned 32-bit values. Strings 0 and 1
-                    // are claimed earlier by the nbIsCorrTblCount rule.
+                    // are claimed earlier by the nbIsBytePair rule.
                     case LECOpcodes.WaitForIO:
                         {
-                            nbIsHex2 = (liParamCount == 2 || liParamCount == 3);
+                            nbIsUInt32 = (liParamCount == 2 || liParamCount == 3);
                         }
                         break;
                     default:
                         {
-                            nbIsHex2 = false;
+                            nbIsUInt32 = false;
                         }
                         break;
                 }
@@ -340,36 +340,36 @@ namespace CalriNo.CommonLib.Protocol
                     case LECOpcodes.LaserOn:
                     case LECOpcodes.LongDelay:
                         {
-                            nbIsMotfCount = true;
+                            nbIsInt32 = true;
                         }
                         break;
                     case LECOpcodes.SetCorrectionTable:
                         {
                             if (liParamCount == 1)
                             {
-                                nbIsMotfCount = true;
+                                nbIsInt32 = true;
                             }
                             else
                             {
-                                nbIsMotfCount = false;
+                                nbIsInt32 = false;
                             }
                         }
                         break;
                     default:
                         {
-                            nbIsMotfCount = false;
+                            nbIsInt32 = false;
                         }
                         break;
                 }
 
-                // When nbIsHex3 is true, the string is parsed as a signed Int16. SetLaserOnDelay
+                // When nbIsInt16 is true, the string is parsed as a signed Int16. SetLaserOnDelay
                 // always takes this path, and every other opcode takes it for strings 0 to 2. From
                 // string 3 on, the unsigned/boolean path below is used instead.
                 switch (pusOpcode)
                 {
                     case LECOpcodes.SetLaserOnDelay:
                         {
-                            nbIsHex3 = true;
+                            nbIsInt16 = true;
                         }
                         break;
                     default:
@@ -380,12 +380,12 @@ namespace CalriNo.CommonLib.Protocol
                                 case 1:
                                 case 2:
                                     {
-                                        nbIsHex3 = true;
+                                        nbIsInt16 = true;
                                     }
                                     break;
                                 default:
                                     {
-                                        nbIsHex3 = false;
+                                        nbIsInt16 = false;
                                     }
                                     break;
                             }
@@ -401,29 +401,29 @@ namespace CalriNo.CommonLib.Protocol
                         {
                             if (liParamCount == 0 || liParamCount == 1)
                             {
-                                nbIsCorrTblCount = true;
+                                nbIsBytePair = true;
                             }
                             else
                             {
-                                nbIsCorrTblCount = false;
+                                nbIsBytePair = false;
                             }
                         }
                         break;
                     default:
                         {
-                            nbIsCorrTblCount = false;
+                            nbIsBytePair = false;
                         }
                         break;
                 }
 
                 // Precedence: hex word, packed byte pair, fixed point, signed 32-bit, unsigned
                 // 32-bit, unsigned/boolean word, signed word.
-                if (nbIsHex1)
+                if (nbIsHex)
                 {
                     lsParam1 = Convert.ToInt16(lstrValue, 16);
                     this.Parameters.Add(lsParam1);
                 }
-                else if(nbIsCorrTblCount)
+                else if(nbIsBytePair)
                 {
                     // The first string of a pair is only held, and nothing is added until its
                     // partner arrives. The first byte becomes the low byte and the second the high
@@ -450,31 +450,31 @@ namespace CalriNo.CommonLib.Protocol
                     this.Parameters.Add(lsParam1);
                     // The uint mask promotes the expression to long, so the shift is arithmetic on
                     // a 64-bit value. The cast then keeps only the high word.
-                    lsMotfCalCfOffset = (short)((liRound & 0xFFFF0000) >> 16);
-                    this.Parameters.Add(lsMotfCalCfOffset);
+                    lsParam2 = (short)((liRound & 0xFFFF0000) >> 16);
+                    this.Parameters.Add(lsParam2);
 
                 }
-                else if (nbIsMotfCount)
+                else if (nbIsInt32)
                 {
                     // Accepts the full Int32 range. For example, 70000 (0x00011170) is stored as
                     // 0x1170 and then 0x0001.
-                    lsCorrTblCnt = Convert.ToInt32(lstrValue);
-                    lsMotfCalCfOffset = (short)(lsCorrTblCnt & 0xFFFF);
-                    this.Parameters.Add(lsMotfCalCfOffset);
-                    lsMotfCalCfOffset = (short)((lsCorrTblCnt & 0xFFFF0000) >> 16);
-                    this.Parameters.Add(lsMotfCalCfOffset);
+                    liValue = Convert.ToInt32(lstrValue);
+                    lsParam2 = (short)(liValue & 0xFFFF);
+                    this.Parameters.Add(lsParam2);
+                    lsParam2 = (short)((liValue & 0xFFFF0000) >> 16);
+                    this.Parameters.Add(lsParam2);
                 }
-                else if (nbIsHex2)
+                else if (nbIsUInt32)
                 {
                     // Negative text throws OverflowException here, because the value is parsed as
                     // UInt32.
-                    luiOffset = Convert.ToUInt32(lstrValue);
-                    lsParam1 = (short)(luiOffset & 0xFFFF);
+                    luiValue = Convert.ToUInt32(lstrValue);
+                    lsParam1 = (short)(luiValue & 0xFFFF);
                     this.Parameters.Add(lsParam1);
-                    lsParam1 = (short)((luiOffset & 0xFFFF0000) >> 16);
+                    lsParam1 = (short)((luiValue & 0xFFFF0000) >> 16);
                     this.Parameters.Add(lsParam1);
                 }
-                else if (!nbIsHex3)
+                else if (!nbIsInt16)
                 {
                     // "true" and "false" are matched case-insensitively and become 1 and 0.
                     string lstrVal = lstrValue.ToLower();
