@@ -91,7 +91,7 @@ namespace CalriNo.CommonLib.Protocol
 		public void FromXML(XmlTextReader pxmlRead)
 		{
             Dictionary<string, int> dictCodes = null;
-            string element_name;
+            string strElementName;
             // An element the reader is already on is handled before any further read, so the first
             // element is not skipped.
             while (pxmlRead.NodeType == XmlNodeType.Element || pxmlRead.Read()) {
@@ -99,7 +99,7 @@ namespace CalriNo.CommonLib.Protocol
                 {
                     continue;
                 }
-                if ((element_name = pxmlRead.Name) != null)
+                if ((strElementName = pxmlRead.Name) != null)
                 {
                     if (dictCodes == null)
                     {
@@ -115,10 +115,10 @@ namespace CalriNo.CommonLib.Protocol
                         dictCodes.Add("PulseWidth", 6);
                         dictCodes.Add("Period", 7);
                     }
-                    int element_id;
-                    if (dictCodes.TryGetValue(element_name, out element_id))
+                    int iElementId;
+                    if (dictCodes.TryGetValue(strElementName, out iElementId))
                     {
-                        switch (element_id)
+                        switch (iElementId)
                         {
                             case 0:  // MarkSpeed
                                 pxmlRead.Read();
@@ -186,7 +186,7 @@ namespace CalriNo.CommonLib.Protocol
 				return;
 
             System.IO.StringReader poIn = new System.IO.StringReader(pstrData);
-            System.Xml.XmlTextReader pxmlRead = new System.Xml.XmlTextReader((System.IO.TextReader)poIn);
+            System.Xml.XmlTextReader pxmlRead = new System.Xml.XmlTextReader(poIn);
             // With no resolver set, external entities and DTDs are not fetched.
             pxmlRead.XmlResolver = null;
 
@@ -201,7 +201,7 @@ namespace CalriNo.CommonLib.Protocol
 		/// </summary>
 		public virtual void FromXML(System.IO.StreamReader poData)
 		{
-            System.Xml.XmlTextReader pxmlRead = new System.Xml.XmlTextReader((System.IO.TextReader)poData);
+            System.Xml.XmlTextReader pxmlRead = new System.Xml.XmlTextReader(poData);
             pxmlRead.XmlResolver = null;
 
 			FromXML(pxmlRead);

@@ -34,7 +34,7 @@ namespace CalriNo.CommonLib.Protocol
                 {
                     buffer[i] = (byte)' ';
                 }
-                else if ((char)buffer[i] == '\r')
+                else if (buffer[i] == '\r')
                 {
                     buffer[i] = (byte)' ';
                 }
