@@ -20,10 +20,8 @@ public class ECBroadcast
         int iMulticastPortNo = 11000;
       try {
           ECUtils.LogWrite("Creating BROADCAST object. ");
-          CalriNo.LECBroadcast.Broadcast B;
-          B = CalriNo.LECBroadcast.Broadcast.Instance;
           ECUtils.LogWrite("Querying BROADCAST Interface. ");
-          iA = (CalriNo.LECBroadcast.ILecBroadcast) B;
+          iA = CalriNo.LECBroadcast.Broadcast.Instance;
     
           // Any nonzero result counts as failure. Failure is only logged: the object is still
           // built, and later calls use the client id as it was left.
@@ -47,11 +45,10 @@ public class ECBroadcast
 
     public void Detach()
     { 
-    uint ret = 0;
     ECUtils.LogWrite("\n\n Exiting.  clientDetachBroadcast( ) .......");
 
     // The detach result is not checked, and the half-second pause follows every call.
-    ret = iA.clientDetachBroadcast(piClientId);
+    iA.clientDetachBroadcast(piClientId);
     System.Threading.Thread.Sleep(500);
     }
 
