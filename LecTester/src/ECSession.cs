@@ -35,8 +35,8 @@ public class ECSession
     string _strAddress;
     public string Address { get { return _strAddress; } }
 
-    int _piPortNumber;
-    public int PortNumber { get { return _piPortNumber; } }
+    int _iPortNumber;
+    public int PortNumber { get { return _iPortNumber; } }
 
     uint LEC_TIMEOUT = 1500;
 
@@ -65,7 +65,7 @@ public class ECSession
     public ECSession(string strLocalIPAddress, string strAddress, int piPortNumber)
     {
         _strAddress = strAddress;
-        _piPortNumber = piPortNumber;
+        _iPortNumber = piPortNumber;
         _LocalIPAddress = strLocalIPAddress;
         // Create a new instance of the session object
         Console.WriteLine("\n\nCreating SESSION object. ");

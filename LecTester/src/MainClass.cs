@@ -29,8 +29,8 @@ class MainClass
             #endregion
 
             #region ---> READ STAT & SYS Information
-            string[] tstEC = new string[iServerCount];
-            int[] tstPt = new int[iServerCount];
+            string[] strECAddresses = new string[iServerCount];
+            int[] iECPorts = new int[iServerCount];
             for (int i = 0; i < iServerCount; i++)
             {
                 String strECName, strStatInfo;
@@ -40,8 +40,8 @@ class MainClass
                 cB.ReadSysInfo(strECName, out strStatInfo);
                 // Filled in by ReadSysInfo for the controller just read, so this must come after
                 // that call.
-                tstEC[i] = cB.strCurrECAddress;
-                tstPt[i] = cB.iCurrECPortNumber;
+                strECAddresses[i] = cB.strCurrECAddress;
+                iECPorts[i] = cB.iCurrECPortNumber;
                 Console.WriteLine(strStatInfo);
             }
             #endregion
@@ -52,9 +52,9 @@ class MainClass
                 // With a single controller it connects without asking; with several, the first one
                 // the user accepts is used.
                 if (iServerCount > 1)
-                    if (System.Windows.Forms.DialogResult.Yes != System.Windows.Forms.MessageBox.Show("Want to connect to EC1000= " + tstEC[i] + " ?", "LecTester program", System.Windows.Forms.MessageBoxButtons.YesNo))
+                    if (System.Windows.Forms.DialogResult.Yes != System.Windows.Forms.MessageBox.Show("Want to connect to EC1000= " + strECAddresses[i] + " ?", "LecTester program", System.Windows.Forms.MessageBoxButtons.YesNo))
                         continue;
-                ECSession cS = new ECSession(strLocalIPAddress, tstEC[i], tstPt[i]);
+                ECSession cS = new ECSession(strLocalIPAddress, strECAddresses[i], iECPorts[i]);
                 // Execute the LECSession test if sucessfully created
                 if (null != cS)
                 {
